@@ -1,0 +1,92 @@
+using System;
+using System.Data;
+using System.Text.RegularExpressions;
+
+namespace Jaldetia.Configurator.DB
+{
+	/// <summary>
+	/// Runs scripts against an Oracle database.
+	/// </summary>
+	internal class OracleScriptRunner : ScriptRunner
+	{
+        /// <summary>
+        /// Runs the script.
+        /// </summary>
+        /// <param name="message">The message.</param>
+        /// <param name="conn">The conn.</param>
+        /// <param name="sql">The script.</param>
+        /// <returns></returns>
+        public override int RunScript(out string message, IDbConnection conn, string sql, bool useTran)
+        {
+            message = string.Empty;
+            int result = -1;
+
+            //get "--" outoffs
+            string spCommentPattern = @"^\s*--.*\n";
+            Regex spCommentRegex = new Regex(spCommentPattern);
+
+            string spLiquidator = ";";
+            RegexOptions ssLiquOptions = RegexOptions.IgnoreCase | RegexOptions.Multiline;
+            Regex spSplitterRegex = new Regex(spLiquidator, ssLiquOptions);
+
+            // CR_LFS
+            Regex lfCommentRegex = new Regex(@"\r\n");
+            // The script is split on every ";", including any that appear inside string literals
+            // or PL/SQL blocks.
+            string[] stateEllements = spSplitterRegex.Split(sql);
+            if (conn.State != ConnectionState.Open)
+            {
+                conn.Open();
+            }
+
+            // A transaction is always begun, and useTran is never read.
+            IDbTransaction tran = conn.BeginTransaction();
+            try
+            {
+                using( IDbCommand cmd = conn.CreateCommand())
+                {
+                    cmd.Connection = conn;
+                    cmd.Transaction = tran;
+                    string cleanScript = string.Empty;
+                    foreach (string anSPline in stateEllements)
+                    {
+                        // The comment pattern has no Multiline option, so "^" only matches at the
+                        // very start of each piece. A "--" line further down is left in place.
+                        cleanScript = spCommentRegex.Replace(anSPline, " ");
+                        // Line breaks are replaced by spaces so each statement goes to the
+                        // database as a single line.
+                        cleanScript = lfCommentRegex.Replace(cleanScript, " ");
+                        if (cleanScript.Trim().Length > 0)
+                        {
+                            cmd.CommandText = cleanScript;
+                            cmd.CommandType = CommandType.Text;
+                            try
+                            {
+                                cmd.ExecuteNonQuery();
+                                // If every piece is blank, result stays at -1 and the transaction
+                                // still commits.
+                                result = RecordStatus.Success;
+                            }
+                            catch (System.Data.OracleClient.OracleException e)
+                            {
+                                // The Oracle error is rethrown to the outer catch, which replaces
+                                // the message.
+                                tran.Rollback();
+                                message = string.Format("Error executing script: {0}", e.Message);
+                                throw;
+                            }
+                        }
+                    }
+                }
+                tran.Commit();
+            }
+            catch (Exception e)
+            {
+                result = RecordStatus.Error;
+                message = string.Format("Error running upgrade: {0}", e.Message);
+            }             
+
+            return result;
+        }
+	}
+}
