@@ -57,7 +57,7 @@ namespace Jaldetia.Configurator
             }
             // _jaldetiaRoot was set by ValidateInput above, so this has to come after validation.
             SettingsToDB _settings = new SettingsToDB(_jaldetiaRoot);
-            string webConfigPath = Path.Combine(jaldetiaRoot, @"app\Web.Config");
+            string webConfigPath = Path.Combine(jaldetiaRoot, @"app\Web.config");
             
             this._connectionInfo = _settings.GetConnectionStringFromWebConfig(webConfigPath);
             string dot = this._connectionInfo.DotNetConnString;

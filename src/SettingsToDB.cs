@@ -100,7 +100,7 @@ namespace Jaldetia.Configurator
 			string commonIncLocation = Path.Combine(incDirectory, @"common_inc.asp");
 			string templateLocation = Path.Combine(jaldetiaRoot, @"code_templates\common_inc_template.xsl");
 
-			string webConfig = Path.Combine(this._pathToJaldetiaRoot,@"app\Web.Config");
+			string webConfig = Path.Combine(this._pathToJaldetiaRoot,@"app\Web.config");
 			if (! File.Exists(webConfig))
 			{
 				message = "Could not find web.config...are you sure this is a valid jaldetia path? (version 4.3 or greater)";

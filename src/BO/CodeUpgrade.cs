@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Jaldetia.Configurator.Resources;
 namespace Jaldetia.Configurator.BO
 {
     /// <summary>

@@ -43,7 +43,7 @@ namespace Jaldetia.Configurator.BO
                 // the upgrade until it gets a case.
                 switch (prereq)
                 {
-                    case BaseUpgrade.Prerequisites.DBHost:
+                    case BaseUpgrade.Prerequisites.SAConnString:
                         // message is overwritten on each pass; it is copied into prereqMsg before
                         // the next prerequisite runs.
                         result = ValidateSAConnection(out message);
@@ -280,7 +280,7 @@ namespace Jaldetia.Configurator.BO
             xDir.FileProgress -= new xDirectory.FileProgressDelegate(OnFileProgress);
 
             // check to see that there are files in the new directory
-            if (!File.Exists(Path.Combine(_tempAppDir, "web.config")))
+            if (!File.Exists(Path.Combine(_tempAppDir, "Web.config")))
             {
                 message = "Copy of app dir appears to have failed.";
                 _upgradeStatus = UpgradeStatus.ErrorUpgradingCode;

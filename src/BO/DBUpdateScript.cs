@@ -41,6 +41,10 @@ namespace Jaldetia.Configurator.BO
             get { return transactionWrap; }
             set { transactionWrap = value; }
         }
+        /// <summary>
+        /// Below every real schema version; DbUtils.GetDBVersion returns -1 when it cannot read one.
+        /// </summary>
+        public const decimal NoDBVersion = 0;
         public DBUpdateScript(decimal fromVer, decimal toVer, string script, string rollback)
         {
             this.fromVersion = fromVer;

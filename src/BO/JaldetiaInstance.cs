@@ -185,7 +185,7 @@ namespace Jaldetia.Configurator.BO{
         }
 		public Jaldetia.Configurator.DB.Connectron Connection
         {
-            // Read lazily from app\web.config under the root and cached; while it stays null this
+            // Read lazily from app\Web.config under the root and cached; while it stays null this
             // sets InvalidConnectionString and retries on each read.
             get 
 			{ 
@@ -199,7 +199,7 @@ namespace Jaldetia.Configurator.BO{
 				}
 
 				SettingsToDB stdb = new SettingsToDB(_jaldetiaRoot);
-				Jaldetia.Configurator.DB.Connectron conn = stdb.GetConnectionStringFromWebConfig(System.IO.Path.Combine(_jaldetiaRoot, @"app\web.config"));
+				Jaldetia.Configurator.DB.Connectron conn = stdb.GetConnectionStringFromWebConfig(System.IO.Path.Combine(_jaldetiaRoot, @"app\Web.config"));
 				if (conn == null)
 				{
 					_valStatus = ValStatus.InvalidConnectionString;

@@ -6,7 +6,6 @@ using Microsoft.Web.Administration;
 using log4net;
 using Jaldetia.Configurator.DB;
 using Jaldetia.Configurator.Utils;
-using Jaldetia.Configurator.Resources;
 
 namespace Jaldetia.Configurator.BO
 {

@@ -101,7 +101,7 @@ namespace Jaldetia.Configurator.Controllers {
             if (_service.JaldetiaUpgrader.Status == Upgrader.UpgradeStatus.UpdatesFound) {
                 // Only the first row is offered, so the service is expected to put the release to
                 // offer at index 0.
-                NorlavexRelease.ReleaseDataTable dt = _service.Releases;
+                TdsRelease.ReleaseDataTable dt = _service.Releases;
                 string message = string.Format(
                     "Update Found: {0} \r\nDescription: {1}.  \r\n\r\nWould you like to download this update?",
                     dt[0].Name,
@@ -483,7 +483,7 @@ namespace Jaldetia.Configurator.Controllers {
             // If validation failed and the instance has no SA connection, the SA string from the
             // form is adopted, but only when it names the same server and database as the regular
             // connection.
-            if (stat != JaldetiaInstance.ValStatus.Valid
+            if (stat != JaldetiaInstance.ValStatus.Validated
                 && _service.NInstance.SAConnection == null
                 && !string.IsNullOrEmpty(_view.ConnStringSA)) {
                 Connectron cTron = new Connectron(_view.ConnStringSA);

@@ -12,8 +12,6 @@ using System.IO;
 using System.Reflection;
 
 using Jaldetia.Configurator.SystemSetting;
-using Jaldetia.Configurator.BO.Activities;
-using Jaldetia.Configurator.DB.Reader;
 using log4net;
 using log4net.Config;
 
@@ -1084,7 +1082,7 @@ namespace Jaldetia.Configurator.DB {
             }
 
             // Every database type other than MSSql, ODBC included, uses the Oracle runner.
-            if (_connectionData.DatabaseType == Connectron.DBType.MSSql) {
+            if (_connectionData.DatabaseType == Connectron.DBType.SqlServer) {
                 scriptRunner = new SqlScriptRunner();
             }
             else {

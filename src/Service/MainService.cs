@@ -994,7 +994,7 @@ namespace Jaldetia.Configurator.Service
 				{
 					// Creates empty placeholder files that later steps expect to exist; they are
 					// left with no content.
-					fStream = File.Create(Path.Combine(dInfo.FullName, "web.config"));
+					fStream = File.Create(Path.Combine(dInfo.FullName, "Web.config"));
 					fStream.Flush();
 					fStream.Close();
 					dInfo.CreateSubdirectory("inc");

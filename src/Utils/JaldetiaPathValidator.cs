@@ -70,14 +70,14 @@ namespace Jaldetia.Configurator.Utils {
         }
 
         /// <summary>
-        /// Returns true when app\inc exists and app\Web.Config does not, and only then sets the
+        /// Returns true when app\inc exists and app\Web.config does not, and only then sets the
         /// static include and template paths; a false result leaves earlier values in place.
         /// </summary>
         public static bool IsValidJaldetiaPath(string jaldetiaRoot) {
             bool jaldetia4Dot3OrHigher = false;
             string aspIncludeDirectory = Path.Combine(jaldetiaRoot, @"app\inc");
             string aspIncludeFilePath = Path.Combine(aspIncludeDirectory, CoreFileName);
-            string webConfigPath = Path.Combine(jaldetiaRoot, @"app\Web.Config");
+            string webConfigPath = Path.Combine(jaldetiaRoot, @"app\Web.config");
 
 
             if (Directory.Exists(aspIncludeDirectory) && !File.Exists(webConfigPath)) {
@@ -90,13 +90,13 @@ namespace Jaldetia.Configurator.Utils {
         }
 
         /// <summary>
-        /// Unlike IsValidJaldetiaPath, this requires app\Web.Config to be present, along with the
+        /// Unlike IsValidJaldetiaPath, this requires app\Web.config to be present, along with the
         /// include folder and the XSL template.
         /// </summary>
         public static bool IsValid43JaldetiaRoot(string jaldetiaRoot) {
             string aspIncludeDirectory = Path.Combine(jaldetiaRoot, @"app\inc");
             string xslFilePath = Path.Combine(jaldetiaRoot, @"code_templates\common_inc_template.xsl");
-            string webConfigPath = Path.Combine(jaldetiaRoot, @"app\Web.Config");
+            string webConfigPath = Path.Combine(jaldetiaRoot, @"app\Web.config");
 
             if (Directory.Exists(aspIncludeDirectory) && File.Exists(xslFilePath) && File.Exists(webConfigPath))
             {
