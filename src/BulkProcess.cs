@@ -13,7 +13,8 @@ namespace Jaldetia.Configurator
 	public class BulkProcess
 	{
         /// <summary>
-        /// This is the service the license key is checked against.
+        /// The service the license key is checked against when App.config's
+        /// JaldetiaVersionServiceURL names none.
         /// </summary>
         private const string _serviceURL = "http://support.vendor.example/support/WS/JaldetiaVersionService.asmx";
         string _jaldetiaRoot;
@@ -87,7 +88,8 @@ namespace Jaldetia.Configurator
                 return result;
             }
 
-            result = _settings.ValidateLicenseKey(out message, _licenseKey, _connectionInfo, _downloadDirectory, _serviceURL, string.Empty);
+            string serviceURL = System.Configuration.ConfigurationManager.AppSettings["JaldetiaVersionServiceURL"] ?? _serviceURL;
+            result = _settings.ValidateLicenseKey(out message, _licenseKey, _connectionInfo, _downloadDirectory, serviceURL, string.Empty);
             if (result != RecordStatus.Success)
             {
                 return result;

@@ -21,12 +21,11 @@ namespace Jaldetia.Configurator.BO
         }
         private void LoadInstallSteps()
         {
-            // Keys give the step order; starting at 5 lines these steps up with the numbering of
-            // the other upgrade types.
+            // Keys give the step order and start at 0, where CurrentStep begins.
             _upgradeSteps = new Dictionary<int, UpgradeSteps>();
-            _upgradeSteps.Add(5, UpgradeSteps.UpdateDB);
-            _upgradeSteps.Add(6, UpgradeSteps.Archive);
-            _upgradeSteps.Add(7, UpgradeSteps.Done);
+            _upgradeSteps.Add(0, UpgradeSteps.UpdateDB);
+            _upgradeSteps.Add(1, UpgradeSteps.Archive);
+            _upgradeSteps.Add(2, UpgradeSteps.Done);
         }
         #endregion
     }

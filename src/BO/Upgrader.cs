@@ -274,7 +274,7 @@ namespace Jaldetia.Configurator.BO
         /// JaldetiaRoot folder. That folder ends up as CurrentInstall\JaldetiaRoot and becomes the
         /// upgrade's source directory.
         /// </summary>
-        public void DecompressDownloadFile()
+        public virtual void DecompressDownloadFile()
         {
             // initialize status event
             se = new StatusEventArgs();
@@ -396,7 +396,7 @@ namespace Jaldetia.Configurator.BO
         /// scripts the stepper picks from the db folder of the unpacked package. The connection
         /// comes from the same choice as ValidateSAConnection.
         /// </summary>
-        public int ApplyDBUpdate(out string message)
+        public virtual int ApplyDBUpdate(out string message)
         {
             message = string.Empty;
             if (se == null)

@@ -68,6 +68,16 @@ namespace Jaldetia.Configurator.Release
             }
             // We've validated the file checksum so 
             // we're cool running it.
+            return this.RunScripts(out message);
+        }
+
+        /// <summary>
+        /// Runs the validated pack's scripts on the handler's connection.
+        /// </summary>
+        internal int RunScripts(out string message)
+        {
+            message = string.Empty;
+            int result;
             DbUtils _dUtil = new DbUtils(this._co);
             string script;
             // Scripts run in row order, each through ExecuteSqlScript with true passed as its last
@@ -90,7 +100,7 @@ namespace Jaldetia.Configurator.Release
         /// <param name="message">The message.</param>
         /// <param name="sRelease">The s release.</param>
         /// <returns></returns>
-        private int ValidateReleaseString(out string message, string sRelease)
+        internal int ValidateReleaseString(out string message, string sRelease)
         {
             message = string.Empty;
             StringReader sr = new StringReader(sRelease);

@@ -464,10 +464,10 @@ namespace Jaldetia.Configurator.Service
 			//SET UP STOP INSTALLING IF NEEDED...
 			if (_installMode && e.Error)
 			{
-				if (_upgrader != null)
-				{
-					_upgrader.InstallErrorMessage = e.Message;
-				}
+				// JaldetiaUpgrader makes an upgrader when the install failed before it had one, so
+				// the controller finds the error there too.
+				JaldetiaUpgrader.InstallErrorMessage = e.Message;
+				JaldetiaUpgrader.Status = Upgrader.UpgradeStatus.ErrorInstalling;
 
 				_installMode = false;
 			}

@@ -215,7 +215,8 @@ namespace Jaldetia.Configurator.Utils
                     }
                 }
             }
-            // found nothing...
+            // Found nothing to run: the stepper is finished.
+            this.allDone = true;
             return null;
 		}
 		

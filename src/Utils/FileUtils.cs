@@ -295,16 +295,17 @@ namespace Jaldetia.Configurator.Utils
             string relPath = string.Empty;
 
             // trim source dir so rule will work; remove the word JaldetiaRoot from front
-            if (sourceDir.Length > 9)
+            if (sourceDir.Length > "JaldetiaRoot".Length)
             {
-                // Drops the 9-character "JaldetiaRoot" prefix and keeps the leading separator, so
-                // "JaldetiaRoot\app\tmp" becomes "\app\tmp". Rule keys are looked up in that form.
-                relPath = sourceDir.Substring(9, sourceDir.Length - 9);
+                // Drops the "JaldetiaRoot" prefix and keeps the leading separator, so
+                // "JaldetiaRoot\app\tmp" becomes "\app\tmp". Rule keys are looked up in that form,
+                // whichever separator Path.Combine put between the child folders.
+                relPath = sourceDir.Substring("JaldetiaRoot".Length).Replace('/', '\\');
             }
 
-            // Path.Combine returns relPath alone when it is rooted. A leading "\" may therefore
-            // make this resolve against the drive root rather than _jaldetiaRootTarget.
-            string tTarget = Path.Combine(_jaldetiaRootTarget, relPath);
+            // Combined without its leading separator, so the target stays under
+            // _jaldetiaRootTarget.
+            string tTarget = Path.Combine(_jaldetiaRootTarget, relPath.TrimStart('\\'));
             string msg = string.Empty;
             _dirCount++;
 

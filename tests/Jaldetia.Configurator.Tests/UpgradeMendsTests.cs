@@ -1,0 +1,127 @@
+using System.IO;
+using Jaldetia.Configurator.BO;
+using Jaldetia.Configurator.Controllers;
+using Jaldetia.Configurator.DB;
+using Jaldetia.Configurator.Service;
+using Jaldetia.Configurator.Utils;
+using Xunit;
+
+namespace Jaldetia.Configurator.Tests
+{
+    /// <summary>
+    /// The points where the upgrade and install jobs stopped or went wrong.
+    /// </summary>
+    public class UpgradeMendsTests : IClassFixture<SqlServerFixture>
+    {
+        private readonly SqlServerFixture _sql;
+
+        public UpgradeMendsTests(SqlServerFixture sql)
+        {
+            _sql = sql;
+        }
+
+        private static string Write(string root, string relative, string text)
+        {
+            string path = Path.Combine(root, relative);
+            Directory.CreateDirectory(Path.GetDirectoryName(path));
+            File.WriteAllText(path, text);
+            return path;
+        }
+
+        [Fact]
+        public void SmartCopy_AppliesASubFolderRuleAndStaysInsideTheTarget()
+        {
+            string source = TempFolder.Create();
+            Write(source, "JaldetiaRoot/app/default.asp", "new");
+            Write(source, "JaldetiaRoot/app/tmp/shipped.txt", "shipped");
+            string target = TempFolder.Create();
+            Write(target, "app/old.asp", "old");
+            Write(target, "app/tmp/upload.txt", "user data");
+            string ugInfoFile = Write(TempFolder.Create(), "UpgradeInfo.xml", new CodeRelease
+            {
+                FileSystemInfo = "<FileSystemInfo><TopLevelDirectories><Dir>app</Dir></TopLevelDirectories><EveryoneDirectories><Dir>app</Dir></EveryoneDirectories></FileSystemInfo>"
+                    + "<DirectoryInfo><Directory><Name>\\app\\tmp</Name><Rules><Rule><RuleCode>PreserveFiles</RuleCode></Rule></Rules></Directory></DirectoryInfo>"
+            }.UpgradeInfo());
+
+            string message;
+            Assert.Equal(1, new FileUtils().SmartCopy(out message, source, target, new UpgradeInfo(ugInfoFile)));
+
+            Assert.Equal("new", File.ReadAllText(Path.Combine(target, "app/default.asp")));
+            Assert.False(File.Exists(Path.Combine(target, "app/old.asp")));
+            Assert.Equal("user data", File.ReadAllText(Path.Combine(target, "app/tmp/upload.txt")));
+            Assert.Equal("shipped", File.ReadAllText(Path.Combine(target, "app/tmp/shipped.txt")));
+            Assert.Equal(new[] { Path.Combine(target, "app") }, Directory.GetDirectories(target));
+        }
+
+        [Fact]
+        public void InstallProduct_ShowsTheInstallError()
+        {
+            ViewDouble view = new ViewDouble();
+            new MainController(view);
+            view.IOptions.JaldetiaRoot = TempFolder.Create();
+            Write(view.IOptions.JaldetiaRoot, "leftover.txt", "x");
+
+            view.Raise("InstallProduct");
+            view.WaitFor(() => view.Errors.Count > 0);
+            Assert.Equal("Could not create directories: Install directory must be empty!", view.Errors[0]);
+        }
+
+        [Fact]
+        public void ApplyDBUpdate_FinishesWhenTheDatabaseIsAlreadyAtThePackagesVersion()
+        {
+            string root = ProductRoot.Create(_sql.ConnectionString(_sql.CreateProductDatabase()));
+            CodeRelease release = new CodeRelease { DBVersion = 4.3m };
+            release.UpdateScripts = "<DBScript><FromVer>4.2</FromVer><ToVer>4.3</ToVer><ScriptName>update_4.3.sql</ScriptName></DBScript>";
+            MainService service = new MainService();
+            string message;
+            service.Initialize(out message, root);
+            service.LoadReleaseFromFile(out message, TempFolder.Create(), release.WriteZip(Path.Combine(TempFolder.Create(), "r.zip")));
+            service.JaldetiaUpgrader.DecompressDownloadFile();
+            service.NInstance.UseRegularConnAsSA = true;
+
+            Assert.Equal(1, service.JaldetiaUpgrader.ApplyDBUpdate(out message));
+            Assert.Equal(Upgrader.UpgradeStatus.DBUpdated, service.JaldetiaUpgrader.Status);
+        }
+
+        private static readonly string[] ReportScripts =
+        {
+            "CREATE TABLE Jaldetia_Report (ReportID int identity(1,1), Name nvarchar(100))\nGO\nINSERT INTO Jaldetia_Report VALUES ('Open tickets')\nGO\n",
+            "UPDATE Jaldetia_Core_Setting SET DecimalSetting = 2.0 WHERE SettingCode = 'ReportVersion'",
+        };
+
+        private MainService LoadPack(string root, Release.JaldetiaSQLScriptRelease pack)
+        {
+            MainService service = new MainService();
+            string message;
+            service.Initialize(out message, root);
+            Assert.Equal(1, service.LoadReleaseFromFile(out message, TempFolder.Create(), ReportPack.WriteGz(pack, Path.Combine(TempFolder.Create(), "reports.gz"))));
+            service.JaldetiaUpgrader.DecompressDownloadFile();
+            return service;
+        }
+
+        [Fact]
+        public void ReportPack_IsUnpackedCheckedAndApplied_AndAChangedOneIsRefused()
+        {
+            string database = _sql.CreateProductDatabase();
+            string root = ProductRoot.Create(_sql.ConnectionString(database));
+            DbUtils db = new DbUtils(new Connectron(_sql.ConnectionString(database)));
+            string message;
+
+            Release.JaldetiaSQLScriptRelease changed = ReportPack.Signed(ReportScripts);
+            changed.Release.Rows[0]["SQLScript"] = "DROP TABLE Jaldetia_Core_Setting";
+            MainService refused = LoadPack(root, changed);
+            Assert.Equal(Upgrader.UpgradeStatus.ErrorUnzipping, refused.JaldetiaUpgrader.Status);
+
+            MainService service = LoadPack(root, ReportPack.Signed(ReportScripts));
+            Assert.Equal(Upgrader.UpgradeStatus.Unzipped, service.JaldetiaUpgrader.Status);
+            Assert.True(service.JaldetiaUpgrader.ValidatePrerequisites(out message));
+            service.NInstance.UseRegularConnAsSA = true;
+            service.ApplyUpdate();
+
+            Assert.Equal(Upgrader.UpgradeStatus.AllComplete, service.JaldetiaUpgrader.Status);
+            Assert.Equal(2.00m, service.NInstance.ReportsVersion);
+            db.ExScalar(out message, "SELECT Name FROM Jaldetia_Report");
+            Assert.Equal("Open tickets", message);
+        }
+    }
+}
