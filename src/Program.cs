@@ -21,6 +21,7 @@ namespace Jaldetia.Configurator
             }
 
             Application.EnableVisualStyles();
+            Application.Run(new Forms.MainForm());
             return 0;
         }
     }

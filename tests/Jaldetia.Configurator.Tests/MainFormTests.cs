@@ -1,0 +1,84 @@
+using System;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using Jaldetia.Configurator.DB;
+using Jaldetia.Configurator.Forms;
+using Xunit;
+
+namespace Jaldetia.Configurator.Tests
+{
+    /// <summary>
+    /// The real main window with its controller, shown under Xvfb.
+    /// </summary>
+    public class MainFormTests : IClassFixture<SqlServerFixture>
+    {
+        private readonly SqlServerFixture _sql;
+
+        public MainFormTests(SqlServerFixture sql)
+        {
+            _sql = sql;
+        }
+
+        private string LicensedRoot(string key)
+        {
+            string database = _sql.CreateProductDatabase();
+            string message;
+            new DbUtils(new Connectron(_sql.ConnectionString(database))).UpdateSetting(out message, "LicenseKey", "STRI", key);
+            return ProductRoot.Create(_sql.ConnectionString(database));
+        }
+
+        private static T Find<T>(Form form, string name) where T : Control
+        {
+            return (T)form.Controls.Find(name, true)[0];
+        }
+
+        [Fact]
+        public void ChoosingAValidRootShowsItsVersionsAndKeyAndEnablesItsButtons()
+        {
+            string first = LicensedRoot("11111111-8b86-d011-b42d-00cf4fc964ff");
+            string chosen = LicensedRoot("22222222-8b86-d011-b42d-00cf4fc964ff");
+            MainForm form = null;
+            ManualResetEvent shown = new ManualResetEvent(false);
+            Thread ui = new Thread(() =>
+            {
+                form = new MainForm();
+                form.JaldetiaRoot = first;
+                form.Shown += delegate { shown.Set(); };
+                Application.Run(form);
+            });
+            ui.SetApartmentState(ApartmentState.STA);
+            ui.Start();
+            Assert.True(shown.WaitOne(TimeSpan.FromSeconds(60)));
+            try
+            {
+                Assert.Equal("11111111-8b86-d011-b42d-00cf4fc964ff", (string)form.Invoke(new Func<string>(() => Find<Label>(form, "labelLicenseKey").Text)));
+
+                form.Invoke(new Action(() =>
+                {
+                    Find<TextBox>(form, "textBoxJaldetiaRoot").Text = chosen;
+                    ((EventHandler)typeof(MainForm).GetField("NewRootSelected", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(form))(form, EventArgs.Empty);
+                }));
+
+                string[] shownValues = (string[])form.Invoke(new Func<string[]>(() => new[]
+                {
+                    Find<Label>(form, "labelLicenseKey").Text,
+                    Find<Label>(form, "labelDBSchemaVersion").Text,
+                    Find<Label>(form, "labelReportsVersion").Text,
+                    Find<Label>(form, "labelMessage").Text,
+                }));
+                Assert.Equal(new[] { "22222222-8b86-d011-b42d-00cf4fc964ff", "4.30", "1.50", "Ready" }, shownValues);
+                foreach (string button in new[] { "buttonCheckForUpdates", "buttonUpgradeFromFile", "buttonManageConnections", "buttonNewLicenseKey", "buttonValidate", "buttonEditSettings", "buttonImportSettings" })
+                {
+                    Assert.True((bool)form.Invoke(new Func<bool>(() => Find<Button>(form, button).Enabled)), button);
+                }
+                Assert.False((bool)form.Invoke(new Func<bool>(() => Find<Button>(form, "buttonRestartScheduler").Enabled)));
+            }
+            finally
+            {
+                form.Invoke(new Action(form.Close));
+                ui.Join(TimeSpan.FromSeconds(30));
+            }
+        }
+    }
+}
