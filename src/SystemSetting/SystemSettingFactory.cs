@@ -17,6 +17,7 @@ namespace Jaldetia.Configurator.SystemSetting
 
             _ssList.Add(new ssArticleCaching());
             _ssList.Add(new ssDatabaseType());
+            _ssList.Add(new ssConnectionString());
             _ssList.Add(new ssWebEditCustomLinks());
             _ssList.Add(new ssMailComponentType());
             _ssList.Add(new ssWebEditCustomLinks());
