@@ -51,22 +51,22 @@ namespace Jaldetia.Configurator.Tests
             Assert.Equal(1, _db.UpdateSetting(out message, "WebRoot", "STRI", "/O'Neil"));
             Assert.Equal("/O'Neil", Setting("WebRoot", "STRI"));
             Assert.Equal(1, _db.UpdateSetting(out message, "ArticleCachingEnabled", "BOOL", "0"));
-            Assert.Equal(1, _db.UpdateSetting(out message, "ASPTmpDirectoryExpire", "INTE", "30"));
+            Assert.Equal(1, _db.UpdateSetting(out message, "TempDirectoryExpirationHours", "INTE", "30"));
             string longHeader = "<div>" + new string('x', 5000) + "</div>";
             Assert.Equal(1, _db.UpdateSetting(out message, "AdminHeaderHTML", "XMLD", longHeader));
             Assert.Equal(longHeader, Setting("AdminHeaderHTML", "XMLD"));
             Assert.Equal("1.50", Setting("ReportVersion", "DECI"));
 
-            Assert.Equal(0, _db.UpdateSetting(out message, "ASPTmpDirectoryExpire", "INTE", "thirty"));
+            Assert.Equal(0, _db.UpdateSetting(out message, "TempDirectoryExpirationHours", "INTE", "thirty"));
             Assert.Equal(-1, _db.UpdateSetting(out message, "WebRoot", "DATE", "x"));
             Assert.Equal(0, _db.UpdateSetting(out message, "NoSuchSetting", "STRI", "x"));
 
             TdsSetting editable = _db.GetEditableSettings(out message);
             Assert.Equal("False", editable.Setting.FindBySettingCode("ArticleCachingEnabled").SettingValue);
-            Assert.Equal("30", editable.Setting.FindBySettingCode("ASPTmpDirectoryExpire").SettingValue);
+            Assert.Equal("30", editable.Setting.FindBySettingCode("TempDirectoryExpirationHours").SettingValue);
             Assert.Equal("{Jaldetia Root}\\files", editable.Setting.FindBySettingCode("FilesDirectory").SettingValue);
             Assert.Null(editable.Setting.FindBySettingCode("LicenseKey"));
-            Assert.Equal(new[] { "JaldetiaRootDirectory", "WebRoot", "FilesDirectory", "ArticleCachingEnabled", "ASPTmpDirectoryExpire" },
+            Assert.Equal(new[] { "JaldetiaRootDirectory", "WebRoot", "FilesDirectory", "ArticleCachingEnabled", "TempDirectoryExpirationHours" },
                 editable.Setting.Rows.Cast<TdsSetting.SettingRow>().Select(r => r.SettingCode).ToArray());
         }
 
@@ -79,7 +79,7 @@ namespace Jaldetia.Configurator.Tests
             Assert.Equal("/kb", asps.Element("WebRoot").Value);
             Assert.Equal("/srv/kb\\files", asps.Element("FilesDirectory").Value);
             Assert.Equal("1", asps.Element("ArticleCachingEnabled").Value);
-            Assert.Equal("7", asps.Element("ASPTmpDirectoryExpire").Value);
+            Assert.Equal("7", asps.Element("TempDirectoryExpirationHours").Value);
             Assert.Equal("DB_MSSql", asps.Element("ASPDatabaseType").Value);
         }
 

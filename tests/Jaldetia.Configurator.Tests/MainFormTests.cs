@@ -2,7 +2,6 @@ using System;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
-using Jaldetia.Configurator.DB;
 using Jaldetia.Configurator.Forms;
 using Xunit;
 
@@ -20,14 +19,6 @@ namespace Jaldetia.Configurator.Tests
             _sql = sql;
         }
 
-        private string LicensedRoot(string key)
-        {
-            string database = _sql.CreateProductDatabase();
-            string message;
-            new DbUtils(new Connectron(_sql.ConnectionString(database))).UpdateSetting(out message, "LicenseKey", "STRI", key);
-            return ProductRoot.Create(_sql.ConnectionString(database));
-        }
-
         private static T Find<T>(Form form, string name) where T : Control
         {
             return (T)form.Controls.Find(name, true)[0];
@@ -36,8 +27,8 @@ namespace Jaldetia.Configurator.Tests
         [Fact]
         public void ChoosingAValidRootShowsItsVersionsAndKeyAndEnablesItsButtons()
         {
-            string first = LicensedRoot("11111111-8b86-d011-b42d-00cf4fc964ff");
-            string chosen = LicensedRoot("22222222-8b86-d011-b42d-00cf4fc964ff");
+            string first = _sql.CreateRoot("11111111-8b86-d011-b42d-00cf4fc964ff");
+            string chosen = _sql.CreateRoot("22222222-8b86-d011-b42d-00cf4fc964ff");
             MainForm form = null;
             ManualResetEvent shown = new ManualResetEvent(false);
             Thread ui = new Thread(() =>

@@ -53,6 +53,37 @@ namespace Jaldetia.Configurator.Tests
             return name;
         }
 
+        public const string Key = "6f9619ff-8b86-d011-b42d-00cf4fc964ff";
+
+        /// <summary>
+        /// A Jaldetia 4.3 root on a new product database, with the licence key when one is given.
+        /// </summary>
+        public string CreateRoot(string licenseKey)
+        {
+            string database = CreateProductDatabase();
+            if (licenseKey != null)
+            {
+                string message;
+                new DbUtils(new Connectron(ConnectionString(database))).UpdateSetting(out message, "LicenseKey", "STRI", licenseKey);
+            }
+            return ProductRoot.Create(ConnectionString(database));
+        }
+
+        /// <summary>
+        /// The database a root's app\Web.config names.
+        /// </summary>
+        public static DbUtils Database(string root)
+        {
+            return new DbUtils(new SettingsToDB(root).GetConnectionStringFromWebConfig(Path.Combine(root, @"app\Web.config")));
+        }
+
+        public static string Scalar(DbUtils db, string sql)
+        {
+            string value;
+            db.ExScalar(out value, sql);
+            return value;
+        }
+
         public static string DataFile(string name)
         {
             return Path.Combine(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Data"), name);

@@ -83,45 +83,22 @@ namespace Jaldetia.Configurator.Tests
             Assert.Equal(Upgrader.UpgradeStatus.DBUpdated, service.JaldetiaUpgrader.Status);
         }
 
-        private static readonly string[] ReportScripts =
+        /// <summary>
+        /// Applying a signed pack is Job09's; here a pack changed after signing is refused when it
+        /// is unpacked.
+        /// </summary>
+        [Fact]
+        public void ReportPack_ChangedAfterSigning_IsRefusedWhenUnpacked()
         {
-            "CREATE TABLE Jaldetia_Report (ReportID int identity(1,1), Name nvarchar(100))\nGO\nINSERT INTO Jaldetia_Report VALUES ('Open tickets')\nGO\n",
-            "UPDATE Jaldetia_Core_Setting SET DecimalSetting = 2.0 WHERE SettingCode = 'ReportVersion'",
-        };
-
-        private MainService LoadPack(string root, Release.JaldetiaSQLScriptRelease pack)
-        {
+            string root = ProductRoot.Create(_sql.ConnectionString(_sql.CreateProductDatabase()));
+            Release.JaldetiaSQLScriptRelease pack = ReportPack.Signed("UPDATE Jaldetia_Core_Setting SET DecimalSetting = 2.0 WHERE SettingCode = 'ReportVersion'");
+            pack.Release.Rows[0]["SQLScript"] = "DROP TABLE Jaldetia_Core_Setting";
             MainService service = new MainService();
             string message;
             service.Initialize(out message, root);
             Assert.Equal(1, service.LoadReleaseFromFile(out message, TempFolder.Create(), ReportPack.WriteGz(pack, Path.Combine(TempFolder.Create(), "reports.gz"))));
             service.JaldetiaUpgrader.DecompressDownloadFile();
-            return service;
-        }
-
-        [Fact]
-        public void ReportPack_IsUnpackedCheckedAndApplied_AndAChangedOneIsRefused()
-        {
-            string database = _sql.CreateProductDatabase();
-            string root = ProductRoot.Create(_sql.ConnectionString(database));
-            DbUtils db = new DbUtils(new Connectron(_sql.ConnectionString(database)));
-            string message;
-
-            Release.JaldetiaSQLScriptRelease changed = ReportPack.Signed(ReportScripts);
-            changed.Release.Rows[0]["SQLScript"] = "DROP TABLE Jaldetia_Core_Setting";
-            MainService refused = LoadPack(root, changed);
-            Assert.Equal(Upgrader.UpgradeStatus.ErrorUnzipping, refused.JaldetiaUpgrader.Status);
-
-            MainService service = LoadPack(root, ReportPack.Signed(ReportScripts));
-            Assert.Equal(Upgrader.UpgradeStatus.Unzipped, service.JaldetiaUpgrader.Status);
-            Assert.True(service.JaldetiaUpgrader.ValidatePrerequisites(out message));
-            service.NInstance.UseRegularConnAsSA = true;
-            service.ApplyUpdate();
-
-            Assert.Equal(Upgrader.UpgradeStatus.AllComplete, service.JaldetiaUpgrader.Status);
-            Assert.Equal(2.00m, service.NInstance.ReportsVersion);
-            db.ExScalar(out message, "SELECT Name FROM Jaldetia_Report");
-            Assert.Equal("Open tickets", message);
+            Assert.Equal(Upgrader.UpgradeStatus.ErrorUnzipping, service.JaldetiaUpgrader.Status);
         }
     }
 }

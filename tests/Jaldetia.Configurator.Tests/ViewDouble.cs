@@ -17,6 +17,7 @@ namespace Jaldetia.Configurator.Tests
         public readonly List<string> Messages = new List<string>();
         public readonly List<string> Errors = new List<string>();
         public readonly List<string> Prompts = new List<string>();
+        public readonly List<string> Progress = new List<string>();
         public readonly Queue<bool> Answers = new Queue<bool>();
         public readonly Queue<string> NewLicenseKeys = new Queue<string>();
         public int RootPrompts;
@@ -117,6 +118,10 @@ namespace Jaldetia.Configurator.Tests
 
         public void ShowProgress(object sender, StatusEventArgs e)
         {
+            lock (Progress)
+            {
+                Progress.Add(e.Message);
+            }
             if (e.Complete || e.Error)
             {
                 Raise("DoneUpdateCheck");
@@ -142,7 +147,8 @@ namespace Jaldetia.Configurator.Tests
             {
                 if (watch.Elapsed > TimeSpan.FromSeconds(60))
                 {
-                    throw new TimeoutException("Last message: " + Message + "; errors: " + string.Join(" | ", Errors.ToArray()));
+                    throw new TimeoutException("Last message: " + Message + "; errors: " + string.Join(" | ", Errors.ToArray())
+                        + "; progress: " + string.Join(" | ", Progress.ToArray()));
                 }
                 Thread.Sleep(50);
             }

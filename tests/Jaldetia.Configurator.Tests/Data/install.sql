@@ -23,7 +23,7 @@ INSERT INTO Jaldetia_Core_Setting VALUES ('WebRoot', 'Web root', 'ASPS', 'STRI',
 INSERT INTO Jaldetia_Core_Setting VALUES ('FilesDirectory', 'Files folder', 'ASPS', 'STRI', NULL, NULL, NULL, NULL, NULL, 0, 1, 3)
 INSERT INTO Jaldetia_Core_Setting VALUES ('FilesEmailsDirectory', 'Mail folder', 'ASPS', 'STRI', NULL, NULL, NULL, NULL, NULL, 0, 0, 4)
 INSERT INTO Jaldetia_Core_Setting VALUES ('ArticleCachingEnabled', 'Cache articles', 'ASPS', 'BOOL', NULL, 1, NULL, NULL, NULL, 0, 1, 5)
-INSERT INTO Jaldetia_Core_Setting VALUES ('ASPTmpDirectoryExpire', 'Temp expiry (days)', 'ASPS', 'INTE', NULL, NULL, 7, NULL, NULL, 0, 1, 6)
+INSERT INTO Jaldetia_Core_Setting VALUES ('TempDirectoryExpirationHours', 'Temp expiry (days)', 'ASPS', 'INTE', NULL, NULL, 7, NULL, NULL, 0, 1, 6)
 INSERT INTO Jaldetia_Core_Setting VALUES ('ASPConnectionString', 'ASP connection', 'ASPS', 'STRI', NULL, NULL, NULL, NULL, NULL, 1, 0, 7)
 INSERT INTO Jaldetia_Core_Setting VALUES ('ASPDatabaseType', 'Database type', 'ASPS', 'STRI', 'DB_MSSql', NULL, NULL, NULL, NULL, 1, 0, 8)
 INSERT INTO Jaldetia_Core_Setting VALUES ('AdminHeaderHTML', 'Admin header', 'ASPS', 'XMLD', NULL, NULL, NULL, NULL, '<div>admin</div>', 1, 0, 9)
