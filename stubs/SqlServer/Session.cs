@@ -416,12 +416,13 @@ namespace SqlServerStandIn
             string second = t.Count > 1 ? t[1].Text.ToUpperInvariant() : string.Empty;
             if (verb == "USE")
             {
+                string previous = _database;
                 string error = Use(Unquote(t[1].Text));
                 if (error != null)
                 {
                     throw new StatementException(911, error);
                 }
-                reply.EnvChange(1, TokenWriter.BVarChar(_database), TokenWriter.BVarChar(_database));
+                reply.EnvChange(1, TokenWriter.BVarChar(_database), TokenWriter.BVarChar(previous));
                 return;
             }
             if ((verb == "CREATE" || verb == "DROP") && second == "DATABASE")
