@@ -419,6 +419,11 @@ namespace Jaldetia.Configurator.Forms
             {
                 FormLayout.Raise(this, DoneUpdateCheck);
             }
+            // The done handler sets "Ready"; a reported failure stays in the message line.
+            if (e.Error)
+            {
+                labelMessage.Text = e.Message;
+            }
         }
 
         public event EventHandler NewRootSelected;

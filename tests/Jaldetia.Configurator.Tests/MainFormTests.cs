@@ -2,6 +2,7 @@ using System;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
+using Jaldetia.Configurator.BO;
 using Jaldetia.Configurator.Forms;
 using Xunit;
 
@@ -24,17 +25,18 @@ namespace Jaldetia.Configurator.Tests
             return (T)form.Controls.Find(name, true)[0];
         }
 
-        [Fact]
-        public void ChoosingAValidRootShowsItsVersionsAndKeyAndEnablesItsButtons()
+        /// <summary>
+        /// Runs the window on its own STA thread with the given root, hands it to check once shown,
+        /// and closes it afterwards.
+        /// </summary>
+        private static void WithShownForm(string root, Action<MainForm> check)
         {
-            string first = _sql.CreateRoot("11111111-8b86-d011-b42d-00cf4fc964ff");
-            string chosen = _sql.CreateRoot("22222222-8b86-d011-b42d-00cf4fc964ff");
             MainForm form = null;
             ManualResetEvent shown = new ManualResetEvent(false);
             Thread ui = new Thread(() =>
             {
                 form = new MainForm();
-                form.JaldetiaRoot = first;
+                form.JaldetiaRoot = root;
                 form.Shown += delegate { shown.Set(); };
                 Application.Run(form);
             });
@@ -42,6 +44,22 @@ namespace Jaldetia.Configurator.Tests
             ui.Start();
             Assert.True(shown.WaitOne(TimeSpan.FromSeconds(60)));
             try
+            {
+                check(form);
+            }
+            finally
+            {
+                form.Invoke(new Action(form.Close));
+                ui.Join(TimeSpan.FromSeconds(30));
+            }
+        }
+
+        [Fact]
+        public void ChoosingAValidRootShowsItsVersionsAndKeyAndEnablesItsButtons()
+        {
+            string first = _sql.CreateRoot("11111111-8b86-d011-b42d-00cf4fc964ff");
+            string chosen = _sql.CreateRoot("22222222-8b86-d011-b42d-00cf4fc964ff");
+            WithShownForm(first, form =>
             {
                 Assert.Equal("11111111-8b86-d011-b42d-00cf4fc964ff", (string)form.Invoke(new Func<string>(() => Find<Label>(form, "labelLicenseKey").Text)));
 
@@ -64,12 +82,21 @@ namespace Jaldetia.Configurator.Tests
                     Assert.True((bool)form.Invoke(new Func<bool>(() => Find<Button>(form, button).Enabled)), button);
                 }
                 Assert.False((bool)form.Invoke(new Func<bool>(() => Find<Button>(form, "buttonRestartScheduler").Enabled)));
-            }
-            finally
+            });
+        }
+
+        [Fact]
+        public void AnErrorReportedByABackgroundStepStaysInTheMessageLine()
+        {
+            string root = _sql.CreateRoot("33333333-8b86-d011-b42d-00cf4fc964ff");
+            WithShownForm(root, form =>
             {
-                form.Invoke(new Action(form.Close));
-                ui.Join(TimeSpan.FromSeconds(30));
-            }
+                StatusEventArgs failed = new StatusEventArgs();
+                failed.Error = true;
+                failed.Message = "Invalid report pack: Hash values do not match.";
+                form.ShowProgress(form, failed);
+                Assert.Equal(failed.Message, (string)form.Invoke(new Func<string>(() => Find<Label>(form, "labelMessage").Text)));
+            });
         }
     }
 }
