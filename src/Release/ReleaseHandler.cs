@@ -71,13 +71,19 @@ namespace Jaldetia.Configurator.Release
 
             if (File.Exists(FileNameFromUrl))
                 try { File.Delete(FileNameFromUrl); }
-                catch { }
+                catch (Exception ex)
+                {
+                    message = ex.Message;
+                    return ERR;
+                }
 
             // Make a local copy for if we need the source of an updated DB object for a later release.
             try
             {
-                WebClient wc = new WebClient();
-                wc.DownloadFile(url, FileNameFromUrl);
+                using (WebClient wc = new WebClient())
+                {
+                    wc.DownloadFile(url, FileNameFromUrl);
+                }
 
             }
             catch (Exception ex)
@@ -104,13 +110,16 @@ namespace Jaldetia.Configurator.Release
                     strFullExtension = Path.ChangeExtension(FileNameFromUrl, newExt);
                     try
                     {
+                        // A file renamed by an earlier run of the same release is replaced.
+                        if (File.Exists(strFullExtension))
+                            File.Delete(strFullExtension);
                         File.Move(FileNameFromUrl, strFullExtension);
                         message = strFullExtension;
                     }
                     catch
                     {
                         message = "File could not be re-named";
-                        retCode = ERR;
+                        return ERR;
                     }
                 }
                 else

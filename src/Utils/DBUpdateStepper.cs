@@ -124,14 +124,15 @@ namespace Jaldetia.Configurator.Utils
             if (currentVer != _expectedNextVersion)
             {
                 // start rollback...
-                if (!_lastScript.ScriptName.Equals("Patches\\4.30.sql"))
+                // Before the first script there is no last script, and the rollback starts at once.
+                if (_lastScript == null || !_lastScript.ScriptName.Equals("Patches\\4.30.sql"))
                 {
                     _tempLog = string.Format("Possible script failure.  Expected to be at version: {0}, but I seem to be at ver {1}", _expectedNextVersion, currentVer);
                     Log.Error(_tempLog);
                     Log.ErrorFormat("Rollback? {0} Last Script: {1}, Last RB Script: {2}"
                         , _rollingBack
-                        , _lastScript.ScriptName
-                        , _lastScript.RollbackScriptName);
+                        , _lastScript == null ? null : _lastScript.ScriptName
+                        , _lastScript == null ? null : _lastScript.RollbackScriptName);
                     // A mismatch while already rolling back leaves no further fallback, so the
                     // whole run stops here.
                     if (_rollingBack)

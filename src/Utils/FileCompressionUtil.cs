@@ -130,19 +130,20 @@ namespace Jaldetia.Configurator.Utils {
                 file = new FileStream(filePath, FileMode.Open, FileAccess.Read, FileShare.Read);
                 GZipStream sr = new GZipStream(file, CompressionMode.Decompress);
 
-                // estimate 20 times decompression
-                byte[] data = new byte[file.Length * 20];
-                int totalCount = FileCompressionUtil.ReadAllBytesFromStream(sr, data);
+                // The whole stream is read, however far it inflates.
+                MemoryStream inflated = new MemoryStream();
+                sr.CopyTo(inflated);
+                byte[] data = inflated.ToArray();
+                int totalCount = data.Length;
 
                 file.Close();
 
                 Array.Resize(ref data, totalCount);
-                // ASCII decoding turns any byte above 127 into "?".
-                System.Text.ASCIIEncoding asen = new System.Text.ASCIIEncoding();
-                returnText = asen.GetString(data);
+                returnText = System.Text.Encoding.UTF8.GetString(data);
             }
             catch (Exception e) {
 
+                if (file != null) file.Close();
                 message = string.Format("Error: decompressing data: {0}", e.Message);
                 return string.Empty;
             }

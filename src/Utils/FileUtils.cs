@@ -86,11 +86,10 @@ namespace Jaldetia.Configurator.Utils
 
                     // we could use the acl from the parent, but not working it too hard :-p.
                     dSecurity = dInfo.GetAccessControl();
-                    // InheritOnly means the rule applies to children created in the folder, not to
-                    // the folder itself.
+                    // The rule applies to the folder itself and is inherited by what is created in it.
                     dSecurity.AddAccessRule(new FileSystemAccessRule("Everyone", FileSystemRights.FullControl,
                         InheritanceFlags.ContainerInherit | InheritanceFlags.ObjectInherit,
-                        PropagationFlags.InheritOnly, AccessControlType.Allow));
+                        PropagationFlags.None, AccessControlType.Allow));
 
                     dInfo.SetAccessControl(dSecurity);
                 }
@@ -539,6 +538,10 @@ namespace Jaldetia.Configurator.Utils
             DirectoryInfo src = null;
             FileInfo[] files = null;
 
+            // A ReTarget folder may have no counterpart in the target tree: nothing to delete.
+            if (!Directory.Exists(targetDir))
+                return 1;
+
             try
             {
                 src = new DirectoryInfo(targetDir);
@@ -587,7 +590,7 @@ namespace Jaldetia.Configurator.Utils
             if (copyPattern.StartsWith("regex:"))
             {
                 // the regEx pattern will come after the colon
-                string regString = copyPattern.Split(':')[1];
+                string regString = copyPattern.Substring("regex:".Length);
                 regEX = new Regex(regString, RegexOptions.IgnoreCase);
                 copyPattern = "*.*";
                 isRegexPattern = true;
@@ -740,8 +743,9 @@ namespace Jaldetia.Configurator.Utils
             message = string.Empty;
 
             // Targetdir already created in call, and
-            // contents were cleared before call
-
+            // contents were cleared before call; a ReTarget folder may have none.
+            if (!Directory.Exists(targetDir))
+                return 1;
 
             DirectoryInfo src = new DirectoryInfo(sourceDir);
             DirectoryInfo targ = new DirectoryInfo(targetDir);

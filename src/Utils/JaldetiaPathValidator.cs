@@ -83,7 +83,7 @@ namespace Jaldetia.Configurator.Utils {
             if (Directory.Exists(aspIncludeDirectory) && !File.Exists(webConfigPath)) {
                 jaldetia4Dot3OrHigher = true;
 
-                _configAspIncludeFilePath = aspIncludeDirectory;
+                _configAspIncludeFilePath = aspIncludeFilePath;
                 _configHtmlTemplateFileDirectory = Path.Combine(jaldetiaRoot, @"app\admin\virtual\templates");
             }
             return jaldetia4Dot3OrHigher;

@@ -33,6 +33,7 @@ namespace Jaldetia.Configurator.Utils
             byte[] keyBytes = new byte[keyFile.Length];
             // One Read call is expected to fill the whole buffer. The key is stored as ASCII XML.
             keyFile.Read(keyBytes, 0, (int)keyFile.Length);
+            keyFile.Close();
             DSACryptoServiceProvider DSAalg = new DSACryptoServiceProvider();
             DSAalg.FromXmlString(enc.GetString(keyBytes));
             foreach(JaldetiaSQLScriptRelease.ReleaseRow row in tds.Release.Rows)
@@ -73,6 +74,7 @@ namespace Jaldetia.Configurator.Utils
  
             byte[] keyBytes = new byte[keyFile.Length];
             keyFile.Read(keyBytes, 0, (int)keyFile.Length);
+            keyFile.Close();
 
             return RecordStatus.Success;
         }

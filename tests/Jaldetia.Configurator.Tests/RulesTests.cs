@@ -1,5 +1,7 @@
 using System.IO;
+using System.IO.Compression;
 using System.Linq;
+using System.Text;
 using System.Xml;
 using Jaldetia.Configurator.BO;
 using Jaldetia.Configurator.BO.CopyRules;
@@ -88,6 +90,26 @@ namespace Jaldetia.Configurator.Tests
             Assert.False(failing.AllDone);
             Assert.Null(failing.GetNext(4.1m));
             Assert.True(failing.AllDone);
+
+            // A database that moved before the first script ran is rolled back at once.
+            DBUpdateStepper moved = Stepper();
+            Assert.Null(moved.GetNext(4.2m));
+            Assert.True(moved.RollingBack);
+            Assert.True(moved.AllDone);
+        }
+
+        [Fact]
+        public void DecompressTextFile_ReturnsAllOfATextThatInflatesFar()
+        {
+            string text = string.Concat(Enumerable.Repeat("UPDATE Jaldetia_Core_Setting SET IntSetting = 1\n", 2000));
+            string path = Path.Combine(TempFolder.Create(), "pack.gz");
+            using (GZipStream gz = new GZipStream(File.Create(path), CompressionMode.Compress))
+            {
+                byte[] bytes = Encoding.ASCII.GetBytes(text);
+                gz.Write(bytes, 0, bytes.Length);
+            }
+            string message;
+            Assert.Equal(text, FileCompressionUtil.DecompressTextFile(out message, path));
         }
 
         [Fact]

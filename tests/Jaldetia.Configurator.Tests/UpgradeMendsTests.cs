@@ -34,13 +34,16 @@ namespace Jaldetia.Configurator.Tests
             string source = TempFolder.Create();
             Write(source, "JaldetiaRoot/app/default.asp", "new");
             Write(source, "JaldetiaRoot/app/tmp/shipped.txt", "shipped");
+            Write(source, "JaldetiaRoot/app/extra/added.asp", "added");
             string target = TempFolder.Create();
             Write(target, "app/old.asp", "old");
             Write(target, "app/tmp/upload.txt", "user data");
             string ugInfoFile = Write(TempFolder.Create(), "UpgradeInfo.xml", new CodeRelease
             {
                 FileSystemInfo = "<FileSystemInfo><TopLevelDirectories><Dir>app</Dir></TopLevelDirectories><EveryoneDirectories><Dir>app</Dir></EveryoneDirectories></FileSystemInfo>"
-                    + "<DirectoryInfo><Directory><Name>\\app\\tmp</Name><Rules><Rule><RuleCode>PreserveFiles</RuleCode></Rule></Rules></Directory></DirectoryInfo>"
+                    + "<DirectoryInfo><Directory><Name>\\app\\tmp</Name><Rules><Rule><RuleCode>PreserveFiles</RuleCode></Rule></Rules></Directory>"
+                    // A folder new to the target, whose files go to another folder.
+                    + "<Directory><Name>\\app\\extra</Name><Rules><Rule><RuleCode>ReTarget</RuleCode><Destination>app</Destination></Rule></Rules></Directory></DirectoryInfo>"
             }.UpgradeInfo());
 
             string message;
@@ -50,6 +53,7 @@ namespace Jaldetia.Configurator.Tests
             Assert.False(File.Exists(Path.Combine(target, "app/old.asp")));
             Assert.Equal("user data", File.ReadAllText(Path.Combine(target, "app/tmp/upload.txt")));
             Assert.Equal("shipped", File.ReadAllText(Path.Combine(target, "app/tmp/shipped.txt")));
+            Assert.Equal("added", File.ReadAllText(Path.Combine(target, "app/added.asp")));
             Assert.Equal(new[] { Path.Combine(target, "app") }, Directory.GetDirectories(target));
         }
 

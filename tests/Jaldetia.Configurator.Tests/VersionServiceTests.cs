@@ -46,10 +46,11 @@ namespace Jaldetia.Configurator.Tests
 
                 string payload = new CodeRelease().WriteZip(Path.Combine(TempFolder.Create(), "core450.zip"));
                 service.Publish("CORE", "SETU", 450, 440, 4.3m, payload);
-                service.Publish("CORE", "SETU", 440, 430, 4.3m, payload.Replace("450", "440"));
+                // Served as .jpg, as the vendor's server does, and renamed to .zip when downloaded.
+                service.Publish("CORE", "SETU", 440, 430, 4.3m, "core440.jpg");
                 service.Publish("CORE", "SETU", 445, 430, 9.9m, payload);
                 service.Publish("REPO", "REPO", 1.0m, 0, 4.3m, payload);
-                File.Copy(payload, Path.Combine(service.DataFolder, "core440.zip"));
+                File.Copy(payload, Path.Combine(service.DataFolder, "core440.jpg"));
                 main.CheckForUpdates(service.Url);
                 Assert.Equal(Upgrader.UpgradeStatus.UpdatesFound, main.JaldetiaUpgrader.Status);
                 Assert.Equal(1, main.Releases.Count);
@@ -59,7 +60,14 @@ namespace Jaldetia.Configurator.Tests
                 BaseUpgrade upgrade = main.LoadUpgrade(main.Releases[0].ReleaseID);
                 main.JaldetiaUpgrader.DownloadUpdateFile(main.NInstance, upgrade, appData);
                 Assert.Equal(Upgrader.UpgradeStatus.Downloaded, main.JaldetiaUpgrader.Status);
-                Assert.True(File.Exists(Path.Combine(Path.Combine(appData, "CurrentInstall"), "core440.zip")));
+                string downloaded = Path.Combine(Path.Combine(appData, "CurrentInstall"), "core440.zip");
+                Assert.Equal(File.ReadAllBytes(payload), File.ReadAllBytes(downloaded));
+
+                // Downloaded again, the release replaces the earlier copy.
+                File.WriteAllText(Path.Combine(service.DataFolder, "core440.jpg"), "republished");
+                main.JaldetiaUpgrader.DownloadUpdateFile(main.NInstance, upgrade, appData);
+                Assert.Equal(Upgrader.UpgradeStatus.Downloaded, main.JaldetiaUpgrader.Status);
+                Assert.Equal("republished", File.ReadAllText(downloaded));
             }
         }
 
