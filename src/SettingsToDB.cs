@@ -43,12 +43,13 @@ namespace Jaldetia.Configurator
 
 		#region ** SaveDBChanges
 		/// <summary>
-		/// Each modified row is written on its own, and message keeps only the text from the last
-		/// update, so earlier failures are not reported. The return value is always 1.
+		/// Each modified row is written on its own. The first failed update stops with -1 and its
+		/// message, and the rows stay modified.
 		/// </summary>
 		public int SaveSettingChanges(out string message, TdsSetting tds, Connectron co)
 		{
 			message = string.Empty;
+			int result = 1;
 
 			DbUtils dbUtils = new DbUtils(co);
 			foreach(TdsSetting.SettingRow newRow in tds.Setting.Rows)
@@ -58,11 +59,15 @@ namespace Jaldetia.Configurator
 					// BOOL settings are stored as "0" or "1", not as the text typed in the grid.
 					if (newRow.SettingDataTypeCode.ToUpperInvariant().Equals("BOOL"))
 					{
-						dbUtils.UpdateSetting(out message, newRow.SettingCode, newRow.SettingDataTypeCode, GetBoolValueFromText(newRow.SettingValue));
+						result = dbUtils.UpdateSetting(out message, newRow.SettingCode, newRow.SettingDataTypeCode, GetBoolValueFromText(newRow.SettingValue));
 					}
 					else
 					{
-						dbUtils.UpdateSetting(out message, newRow.SettingCode, newRow.SettingDataTypeCode, newRow.SettingValue);
+						result = dbUtils.UpdateSetting(out message, newRow.SettingCode, newRow.SettingDataTypeCode, newRow.SettingValue);
+					}
+					if (result < 1)
+					{
+						return -1;
 					}
 				}
 			}
@@ -384,6 +389,7 @@ namespace Jaldetia.Configurator
 			decimal dbVersion = dbu.GetDBVersion(out message);
 			if (dbVersion < 0)
 			{
+				xmlreader.Close();
 				return -1;
 			}
 
@@ -393,10 +399,12 @@ namespace Jaldetia.Configurator
 			{
 				message = String.Format("This operation can only be performed on jaldetia versions 4.3 or greater.  This db is version: {0}", dbVersion);
 				Log.Error(message);
+				xmlreader.Close();
 				return -1;
 			}	
 
 			int lret = dbu.UpdateSettingsFromXML(out message, xmlreader, type);
+			xmlreader.Close();
 			if (lret < 0)
 			{
 				message = String.Format("Error updating settings: {0}", message);
@@ -534,6 +542,7 @@ namespace Jaldetia.Configurator
 			catch (Exception ex)
 			{
                 Log.ErrorFormat("Could not read config file: {0}", ex.Message);
+				reader.Close();
 				// A read error returns the Connectron filled so far, without
 				// LoadPropsFromConnectionString.
 				return conn;

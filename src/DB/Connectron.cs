@@ -230,6 +230,7 @@ namespace Jaldetia.Configurator.DB
                 {
                     mat = reg.Match(connString);
                     _dbType = DBType.Oracle;
+                    _provider = DOTNETOracleDriver;
                 }
             }
 
@@ -240,6 +241,7 @@ namespace Jaldetia.Configurator.DB
                 {
                     mat = reg.Match(connString);
                     _dbType = DBType.Oracle;
+                    _provider = DOTNETOracleDriver;
                 }
             }
 

@@ -276,8 +276,7 @@ namespace Jaldetia.Configurator.DB {
                 retDs.Setting.AddSettingRow(row);
             }
 
-            // Only the reader is closed here. The connection opened by GetReader is not closed in
-            // this method.
+            // Closing the reader also closes the connection that GetReader opened for it.
             rdr.Close();
 
             return retDs;
@@ -486,7 +485,13 @@ namespace Jaldetia.Configurator.DB {
 
             message = string.Empty;
 
-            return UpdateSingleSetting(out message, settingCode, dataType, value);
+            int result = UpdateSingleSetting(out message, settingCode, dataType, value);
+            // UpdateSingleSetting leaves _conn open for UpdateSettingsFromXML's loop; one setting
+            // closes it here.
+            if (_conn != null && _conn.State == ConnectionState.Open) {
+                _conn.Close();
+            }
+            return result;
         }
 
         /// <summary>
@@ -912,10 +917,11 @@ namespace Jaldetia.Configurator.DB {
             cmd.CommandText = sql;
 
             try {
-                rdr = cmd.ExecuteReader();
+                rdr = cmd.ExecuteReader(CommandBehavior.CloseConnection);
             }
             catch (Exception e) {
                 message = e.Message;
+                conn.Close();
                 return null;
             }
 

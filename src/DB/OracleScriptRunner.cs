@@ -23,7 +23,7 @@ namespace Jaldetia.Configurator.DB
 
             //get "--" outoffs
             string spCommentPattern = @"^\s*--.*\n";
-            Regex spCommentRegex = new Regex(spCommentPattern);
+            Regex spCommentRegex = new Regex(spCommentPattern, RegexOptions.Multiline);
 
             string spLiquidator = ";";
             RegexOptions ssLiquOptions = RegexOptions.IgnoreCase | RegexOptions.Multiline;
@@ -39,8 +39,7 @@ namespace Jaldetia.Configurator.DB
                 conn.Open();
             }
 
-            // A transaction is always begun, and useTran is never read.
-            IDbTransaction tran = conn.BeginTransaction();
+            IDbTransaction tran = useTran ? conn.BeginTransaction() : null;
             try
             {
                 using( IDbCommand cmd = conn.CreateCommand())
@@ -50,8 +49,7 @@ namespace Jaldetia.Configurator.DB
                     string cleanScript = string.Empty;
                     foreach (string anSPline in stateEllements)
                     {
-                        // The comment pattern has no Multiline option, so "^" only matches at the
-                        // very start of each piece. A "--" line further down is left in place.
+                        // Every "--" comment line of the piece goes, before its lines are joined.
                         cleanScript = spCommentRegex.Replace(anSPline, " ");
                         // Line breaks are replaced by spaces so each statement goes to the
                         // database as a single line.
@@ -71,14 +69,14 @@ namespace Jaldetia.Configurator.DB
                             {
                                 // The Oracle error is rethrown to the outer catch, which replaces
                                 // the message.
-                                tran.Rollback();
+                                if (tran != null) tran.Rollback();
                                 message = string.Format("Error executing script: {0}", e.Message);
                                 throw;
                             }
                         }
                     }
                 }
-                tran.Commit();
+                if (tran != null) tran.Commit();
             }
             catch (Exception e)
             {

@@ -88,6 +88,7 @@ namespace Jaldetia.Configurator.FileParsing
 				return -1;
 			}
 			
+			StreamWriter fw = null;
 			try
 			{
                 XslTransform xLandT = new XslTransform();
@@ -95,16 +96,15 @@ namespace Jaldetia.Configurator.FileParsing
 
                 // The output is written as ASCII, so any non-ASCII character in a setting becomes
                 // "?". The false flag replaces the existing file.
-                StreamWriter fw = new StreamWriter(commonIncLocation, false, System.Text.Encoding.ASCII);
+                fw = new StreamWriter(commonIncLocation, false, System.Text.Encoding.ASCII);
 
                 XPathDocument xPathDoc = new XPathDocument(new StringReader(xml));
                 xLandT.Transform(xPathDoc, null, fw);
-                // If Transform throws, fw is not closed, and the file may stay locked until
-                // finalization.
                 fw.Close();
             }
 			catch (Exception ex)
 			{
+				if (fw != null) fw.Close();
 				message = ex.Message;
 				return -1;
 			}

@@ -2,6 +2,7 @@
 /// Provides basic functionality for a column in the Jaldetia System Setting Request file
 /// </remarks>
 using System;
+using System.Text.RegularExpressions;
 
 
 namespace Jaldetia.Configurator.SystemSetting
@@ -80,8 +81,8 @@ namespace Jaldetia.Configurator.SystemSetting
                 // kept.
                 _value = _value.Replace("\"", "");
             }
-            // remove "RootPath & " if present.
-            _value = _value.Replace("RootPath &", "");
+            // remove "RootPath & " if present, with the space after it.
+            _value = Regex.Replace(_value, @"RootPath &\s*", "");
 
         }
         #endregion

@@ -23,6 +23,10 @@ namespace Jaldetia.Configurator.Tests
             Assert.Equal(Connectron.DOTNETOracleDriver, oracle.Provider);
             Assert.Equal("Data Source=orcl;User Id=scott;Password=tiger;Integrated Security=no;", oracle.GetConnectionString(Connectron.Platform.DotNet));
             Assert.Equal("DB_Oracle", oracle.LegacyDbTypeCode);
+            foreach (string form in new[] { "Data Source=orcl;User Id=scott;Password=tiger;Integrated Security=no;", "Driver={Microsoft ODBC for Oracle};Server=orcl;Uid=scott;Pwd=tiger;" })
+            {
+                Assert.Equal(Connectron.DOTNETOracleDriver, new Connectron(form).Provider);
+            }
         }
 
         [Fact]

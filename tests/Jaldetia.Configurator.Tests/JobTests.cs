@@ -230,6 +230,7 @@ namespace Jaldetia.Configurator.Tests
             Assert.Equal("12", SqlServerFixture.Scalar(db, "SELECT IntSetting FROM Jaldetia_Core_Setting WHERE SettingCode = 'TempDirectoryExpirationHours'"));
             Assert.Equal(OldInstall.SqlConnection, SqlServerFixture.Scalar(db, "SELECT VarcharSetting FROM Jaldetia_Core_Setting WHERE SettingCode = 'ASPConnectionString'"));
             Assert.Equal("<div>old header</div>", SqlServerFixture.Scalar(db, "SELECT XMLSetting FROM Jaldetia_Core_Setting WHERE SettingCode = 'AdminHeaderHTML'"));
+            Assert.Equal(@"\files", SqlServerFixture.Scalar(db, "SELECT VarcharSetting FROM Jaldetia_Core_Setting WHERE SettingCode = 'FilesDirectory'"));
             Assert.Equal("report", File.ReadAllText(Path.Combine(root, "files/report.doc")));
             Assert.Equal("site", File.ReadAllText(Path.Combine(root, "app/admin/virtual/support/index.htm")));
             Assert.Equal("<p>old</p>", File.ReadAllText(Path.Combine(root, "app/admin/virtual/content_templates/page.htm")));

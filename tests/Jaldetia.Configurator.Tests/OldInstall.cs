@@ -25,6 +25,7 @@ namespace Jaldetia.Configurator.Tests
                 "End Select",
                 "CACHING_ENABLE = 0",
                 "TMP_DIRECTORY_EXPIRE = 12 ' hours",
+                "PATH_FORFILES = RootPath & \"\\files\"",
                 "%>",
             }));
             Write(root, "app/admin/virtual/templates/admin.htm", "<html>\n<!-- Begin Header -->\n<div>old header</div>\n<!-- End Header -->\n</html>");
