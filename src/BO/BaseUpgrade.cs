@@ -178,8 +178,8 @@ namespace Jaldetia.Configurator.BO
             if (CurrentStep == step)
             {
                 _currentStep++;
-                if (_currentStep > StepCount)
-                    _currentStep = StepCount;
+                if (_currentStep >= StepCount)
+                    _currentStep = StepCount - 1;
             }
         }
         public ICollection<Prerequisites> PrerequisiteList

@@ -50,6 +50,7 @@ namespace Jaldetia.Configurator.BO
                         break;
                     default:
                         result = false;
+                        message = string.Format("Unknown prerequisite: {0}", prereq);
                         break;
 
                 }

@@ -53,9 +53,10 @@ namespace Jaldetia.Configurator.BO
             message = string.Empty;
             using (ServerManager serverManager = new ServerManager())
             {
-                Site lWebServer = serverManager.Sites[ParentSite];
-                // check if app pool exists.  if not, create it
+                // check if app pool exists.  if not, create it; before this manager reads the
+                // config, so that it sees the pool that the other manager commits
                 CheckCreateAppPool(serverManager);
+                Site lWebServer = serverManager.Sites[ParentSite];
                 Application newApp;
                 try
                 {

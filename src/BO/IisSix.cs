@@ -306,7 +306,6 @@ namespace Jaldetia.Configurator.BO
 
                 if (vir_dir == null)
                 {
-                    vir_dir.Close();
                     website.Close();
                 }
                 else

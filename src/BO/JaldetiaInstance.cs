@@ -121,15 +121,13 @@ namespace Jaldetia.Configurator.BO{
                 }
 
                 int result = _dbu.GetSetting(out message, "ReportVersion", "DECI");
-                // TryParse sets myDecimal to 0 when parsing fails, so a read that succeeds but
-                // does not parse returns 0, not -1.
                 if (result == 1 && Decimal.TryParse(message, out myDecimal))
                 {
                     return myDecimal;
                 }
                 else
                 {
-                    return myDecimal;
+                    return new Decimal(-1);
                 }
             }
         }
@@ -511,7 +509,7 @@ namespace Jaldetia.Configurator.BO{
             //Update common.inc
             try
             {
-                stdb.WriteCommonIncFromDB(out message, _jaldetiaRoot);
+                result = stdb.WriteCommonIncFromDB(out message, _jaldetiaRoot);
             }
             catch (Exception Ex)
             {
@@ -519,8 +517,6 @@ namespace Jaldetia.Configurator.BO{
                 JaldetiaInstance.Log.Error(message);
                 return -1;
             }
-            // result here is still the previous step's value; WriteCommonIncFromDB's own return is
-            // not captured.
             JaldetiaInstance.Log.Info(string.Format("WriteCommonIncFromDB result: {0} Message: {1}", result, message));
             if (result != 1) return result;
 

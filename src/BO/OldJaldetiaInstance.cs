@@ -86,6 +86,8 @@ namespace Jaldetia.Configurator.BO
             }
             else // ERROR
                 Message = string.Format("Could not get settings from common_inc: {0}", Message);
+            if (xmlFileLocation == null)
+                Log.Error(Message);
         }
         private static readonly ILog Log = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
     }

@@ -489,9 +489,8 @@ namespace Jaldetia.Configurator.BO
                 // dereferenced once the stepper is done.
                 if (!st.AllDone)
                 {
-                    // While rolling back, the scripts still run through this same loop. The error
-                    // status is set, and the method still returns 1 if every rollback script
-                    // succeeds.
+                    // While rolling back, the scripts still run through this same loop, with the
+                    // error status set; the update still fails when every rollback script succeeds.
                     if (st.RollingBack)
                     {
                         this._upgradeStatus = UpgradeStatus.ErrorUpdatingDB;
@@ -503,9 +502,7 @@ namespace Jaldetia.Configurator.BO
                     scriptFilePath = Path.Combine(_installJaldetiaRoot, String.Format("db\\{0}",scriptName));
                     Log.InfoFormat("Running sql script: {0}", scriptFilePath);
                     se.Message = string.Format("Running: {0}", scriptName);
-                    // step is never incremented here, so the bar stays at 0 while the message
-                    // names each script.
-                    se.Current = step;
+                    se.Current = ++step;
                     ShowCurrentStatus(this, se);
                     status = DB.ExecuteSqlScriptFile(out message, scriptFilePath, next.TransactionWrap);
                     if (status < 1)
@@ -517,6 +514,15 @@ namespace Jaldetia.Configurator.BO
                         return -1;                       
                     }                  
                 }
+            }
+
+            if (st.RollingBack)
+            {
+                this._upgradeStatus = UpgradeStatus.ErrorUpdatingDB;
+                message = "DB update failed; its changes were rolled back.";
+                Log.Error(message);
+                ShowCurrentStatus(this, se);
+                return -1;
             }
 
             // The return value of this setting write is ignored, so a failure here doesn't fail

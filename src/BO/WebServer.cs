@@ -181,6 +181,7 @@ namespace Jaldetia.Configurator.BO
                  {
                      return 1;
                  }
+                 myService.Dispose();
                  myService = new ServiceController(serviceName);
                  //Leave parms empty so the system default timeout(30 seconds) is used.
                  myService.Stop();
@@ -232,6 +233,7 @@ namespace Jaldetia.Configurator.BO
                 myService = new ServiceController(serviceName);
                 if (myService.Status == ServiceControllerStatus.Stopped)
                 {
+                    myService.Dispose();
                     myService = new ServiceController(serviceName);
                     myService.Start();
 
@@ -248,6 +250,13 @@ namespace Jaldetia.Configurator.BO
                 message = string.Format("Error starting Service: {0}", ex.Message);
                 Log.Error(message, ex);
                 return -1;
+            }
+            finally
+            {
+                if (myService != null)
+                {
+                    myService.Dispose();
+                }
             }
 
             return 1;
@@ -329,10 +338,8 @@ namespace Jaldetia.Configurator.BO
             catch (Exception e)
             {
                 message = e.Message;
-                Log.Error(string.Format("Deleted service: {0}; exit code: {1}", serviceName, p.ExitCode), e);
-                // Returns 1 even when the process fails to launch; callers cannot tell a failure
-                // from this result, only from message.
-                return 1;
+                Log.Error(string.Format("Could not delete service: {0}", serviceName), e);
+                return -1;
             }
         }
 

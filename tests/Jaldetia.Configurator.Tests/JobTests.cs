@@ -176,6 +176,21 @@ namespace Jaldetia.Configurator.Tests
             string commonInc = CommonInc(root);
             Assert.Contains("ArticleCachingEnabled = \"0\"", commonInc);
             Assert.Contains("WebRoot = \"/support\"", commonInc);
+
+            // A value its column refuses is reported, not taken as saved.
+            view.Raise("EditSettings");
+            view.NInstance.EditableSettings.Setting.FindBySettingCode("TempDirectoryExpirationHours").SettingValue = "soon";
+            view.Raise("DoneEditingSettings");
+            Assert.Equal("Error saving settings: Invalid value for datatype INTE: soon", view.Errors.Single());
+
+            // So is a common_inc.asp that can't be written.
+            string commonIncPath = Path.Combine(root, @"app/inc/common_inc.asp");
+            File.Delete(commonIncPath);
+            Directory.CreateDirectory(commonIncPath);
+            view.Raise("EditSettings");
+            view.NInstance.EditableSettings.Setting.FindBySettingCode("WebRoot").SettingValue = "/help";
+            view.Raise("DoneEditingSettings");
+            Assert.StartsWith("Error saving settings: Error creating template", view.Errors.Last());
         }
 
         private class ImportView : IImportSettings

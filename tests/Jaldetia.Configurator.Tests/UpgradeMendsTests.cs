@@ -71,7 +71,7 @@ namespace Jaldetia.Configurator.Tests
         }
 
         [Fact]
-        public void ApplyDBUpdate_FinishesWhenTheDatabaseIsAlreadyAtThePackagesVersion()
+        public void ApplyDBUpdate_FinishesAtThePackagesVersion_AndFailsWhenAScriptLeavesTheVersion()
         {
             string root = ProductRoot.Create(_sql.ConnectionString(_sql.CreateProductDatabase()));
             CodeRelease release = new CodeRelease { DBVersion = 4.3m };
@@ -85,6 +85,14 @@ namespace Jaldetia.Configurator.Tests
 
             Assert.Equal(1, service.JaldetiaUpgrader.ApplyDBUpdate(out message));
             Assert.Equal(Upgrader.UpgradeStatus.DBUpdated, service.JaldetiaUpgrader.Status);
+
+            // The script runs, but the version stays at 4.3: the update is rolled back and fails.
+            CodeRelease stuck = new CodeRelease();
+            stuck.Files["db/update_4.4.sql"] = "UPDATE Jaldetia_Core_Setting SET IntSetting = 1 WHERE SettingCode = 'TempDirectoryExpirationHours'\nGO\n";
+            service.LoadReleaseFromFile(out message, TempFolder.Create(), stuck.WriteZip(Path.Combine(TempFolder.Create(), "stuck.zip")));
+            service.JaldetiaUpgrader.DecompressDownloadFile();
+            Assert.Equal(-1, service.JaldetiaUpgrader.ApplyDBUpdate(out message));
+            Assert.Equal(Upgrader.UpgradeStatus.ErrorUpdatingDB, service.JaldetiaUpgrader.Status);
         }
 
         /// <summary>

@@ -1,3 +1,4 @@
+using System;
 using System.Data;
 using System.IO;
 using System.Linq;
@@ -51,6 +52,19 @@ namespace Jaldetia.Configurator.Tests
             File.WriteAllText(dll, "dll");
             Assert.Equal(1, WebServer.RegisterDLL(out message, dll));
             Assert.Equal(1, WebServer.DeleteService(out message, "Jaldetia.SchedulerService"));
+
+            // Without sc.exe on PATH the deletion can't start, and says so.
+            string path = Environment.GetEnvironmentVariable("PATH");
+            Environment.SetEnvironmentVariable("PATH", TempFolder.Create());
+            try
+            {
+                Assert.Equal(-1, WebServer.DeleteService(out message, "Jaldetia.SchedulerService"));
+                Assert.Equal("Cannot find the specified file", message);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("PATH", path);
+            }
         }
     }
 }
