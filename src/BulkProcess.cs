@@ -100,9 +100,7 @@ namespace Jaldetia.Configurator
             {
                 return result;
             }
-            // The result of this call is ignored. The check below tests the result left by
-            // SetRootSettings.
-            _settings.WriteCommonIncFromDB(out message, _jaldetiaRoot);
+            result = _settings.WriteCommonIncFromDB(out message, _jaldetiaRoot);
             if (result != RecordStatus.Success)
             {
                 return result;

@@ -56,7 +56,8 @@ namespace Jaldetia.Configurator.Controllers {
                 msg = string.Format("Could not perform import: {0}", msg);
                 _view.ErrorMessage = msg;
                 Log.Error(msg);
-                // On failure ProcessRunning stays true and the message stays "Importing...".
+                _view.ProcessRunning = false;
+                _view.Message = msg;
                 return;
             }
             _view.ProcessRunning = false;

@@ -222,6 +222,16 @@ namespace Jaldetia.Configurator.Controllers {
 
         // End of any multi-threaded process that the update tool kicks off
         private void EndProcess(IAsyncResult result) {
+            // EndInvoke hands on what the delegate threw; it is reported as the step's error.
+            try {
+                result.AsyncState.GetType().GetMethod("EndInvoke").Invoke(result.AsyncState, new object[] { result });
+            } catch (TargetInvocationException ex) {
+                StatusEventArgs failed = new StatusEventArgs();
+                failed.Error = true;
+                failed.Message = string.Format("Background step failed: {0}", ex.InnerException.Message);
+                Log.Error(failed.Message, ex.InnerException);
+                this.OnStatus(this, failed);
+            }
             // Runs on the worker thread when any background delegate returns, so install mode ends
             // as soon as the first call finishes.
             if (this.installMode) {
@@ -268,7 +278,7 @@ namespace Jaldetia.Configurator.Controllers {
                     string msg = "Error: Empty string from form.";
                     Log.Info(msg);
                     _view.Message = msg;
-                    // Returns with ProcessRunning still true.
+                    _view.ProcessRunning = false;
                     return;
                 }
                 Log.Info("calling service method to update license key");
@@ -317,8 +327,10 @@ namespace Jaldetia.Configurator.Controllers {
             }
             _view.Message = "Connection changed.";
             // Updates the stored SA string from the saved instance, so HandleChangesToInstance can
-            // use it again after a later reload.
-            _view.ConnStringSA = _view.NInstance.SAConnection.GetConnectionString(Connectron.Platform.DotNet);
+            // use it again after a later reload; an instance without one keeps the stored string.
+            if (_view.NInstance.SAConnection != null) {
+                _view.ConnStringSA = _view.NInstance.SAConnection.GetConnectionString(Connectron.Platform.DotNet);
+            }
             _view.UseRegularConnectionAsSA = _view.NInstance.UseRegularConnAsSA;
             this.HandleChangesToInstance();
         }
@@ -403,8 +415,11 @@ namespace Jaldetia.Configurator.Controllers {
                 return;
             }
             string msg = string.Empty;
-            // Any error text returned in msg is discarded.
-            WebServer.RestartService(out msg, "Jaldetia.SchedulerService");
+            if (WebServer.RestartService(out msg, "Jaldetia.SchedulerService") < 1) {
+                _view.ErrorMessage = msg;
+                _view.Message = msg;
+                return;
+            }
             _view.Message = "Ready";
         }
 

@@ -248,6 +248,8 @@ namespace Jaldetia.Configurator.Service
 		/// </summary>
 		public void ApplyUpdate()
 		{
+			// Removed first, so applying the same upgrade again reports each status once.
+			_upgrader.CurrentStatus -= new Upgrader.CurrentStatusDelegate(_upgrader_CurrentStatus);
 			_upgrader.CurrentStatus += new Upgrader.CurrentStatusDelegate(_upgrader_CurrentStatus);
 
 			se = new StatusEventArgs();
@@ -623,6 +625,7 @@ namespace Jaldetia.Configurator.Service
 			{
 				se.Error = true;
 				se.Message = string.Format("Could not update code: {0}", message);
+				_upgrader.CurrentStatus -= new Upgrader.CurrentStatusDelegate(_upgrader_StatusNoTerminate);
 				ShowCurrentStatus(this, se);
 				return;
 			}
@@ -644,6 +647,7 @@ namespace Jaldetia.Configurator.Service
 			{
 				se.Error = true;
 				se.Message = string.Format("Could not Implement code: {0}", message);
+				_upgrader.CurrentStatus -= new Upgrader.CurrentStatusDelegate(_upgrader_StatusNoTerminate);
 				ShowCurrentStatus(this, se);
 				return;
 			}
@@ -653,6 +657,7 @@ namespace Jaldetia.Configurator.Service
 			{
 				se.Error = true;
 				se.Message = string.Format("Could not run post install exe: {0}", message);
+				_upgrader.CurrentStatus -= new Upgrader.CurrentStatusDelegate(_upgrader_StatusNoTerminate);
 				ShowCurrentStatus(this, se);
 				return;
 			}
@@ -662,6 +667,7 @@ namespace Jaldetia.Configurator.Service
 			{
 				se.Error = true;
 				se.Message = string.Format("Could not run service tasks: {0}", message);
+				_upgrader.CurrentStatus -= new Upgrader.CurrentStatusDelegate(_upgrader_StatusNoTerminate);
 				ShowCurrentStatus(this, se);
 				return;
 			}
@@ -709,7 +715,7 @@ namespace Jaldetia.Configurator.Service
 
 				//install permissions
 				FileUtils fu = new FileUtils();
-				fu.SetEveryonePermsOnDirList(out message, _jaldetiaInstance.JaldetiaRoot, NUpgrade.UGInfo.EveryoneDirectoryList);
+				stat = fu.SetEveryonePermsOnDirList(out message, _jaldetiaInstance.JaldetiaRoot, NUpgrade.UGInfo.EveryoneDirectoryList);
 				if (stat < 1)
 				{
 					se.Error = true;
@@ -722,9 +728,11 @@ namespace Jaldetia.Configurator.Service
 			}
 			catch (Exception e)
 			{
-				// Exceptions thrown while saving instance data are only logged, and the install
-				// goes on to the DLL steps.
 				Log.Error("Error refreshing instance: ", e);
+				se.Error = true;
+				se.Message = string.Format("Error saving instance data: {0}", e.Message);
+				ShowCurrentStatus(this, se);
+				return;
 			}
 
 			//Register DLLs

@@ -2,7 +2,6 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Threading;
 using System.Xml.Linq;
 using Jaldetia.Configurator.BO;
 using Jaldetia.Configurator.Controllers;
@@ -123,6 +122,13 @@ namespace Jaldetia.Configurator.Tests
             Assert.Equal(asp, SqlServerFixture.Scalar(db, "SELECT VarcharSetting FROM Jaldetia_Core_Setting WHERE SettingCode = 'ASPConnectionString'"));
             Assert.Equal("DB_MSSql", SqlServerFixture.Scalar(db, "SELECT VarcharSetting FROM Jaldetia_Core_Setting WHERE SettingCode = 'ASPDatabaseType'"));
             Assert.Contains("ASPConnectionString = \"" + asp + "\"", CommonInc(root));
+
+            // An instance without an SA connection saves, and the stored SA string stays.
+            view.Raise("ManageDBConnections");
+            view.NInstance.SAConnection = null;
+            view.Raise("DBConnectionChanged");
+            Assert.Empty(view.Errors);
+            Assert.Equal(_sql.ConnectionString(other), view.ConnStringSA);
         }
 
         [Fact]
@@ -141,6 +147,7 @@ namespace Jaldetia.Configurator.Tests
             view.NewLicenseKeys.Enqueue(string.Empty);
             view.Raise("PromptForNewLicense");
             Assert.Equal("Error: Empty string from form.", view.Message);
+            Assert.False(view.ProcessRunning);
             Assert.Equal(SqlServerFixture.Key, SqlServerFixture.Scalar(SqlServerFixture.Database(root), "SELECT VarcharSetting FROM Jaldetia_Core_Setting WHERE SettingCode = 'LicenseKey'"));
         }
 
@@ -234,6 +241,14 @@ namespace Jaldetia.Configurator.Tests
             Assert.Equal("Invalid Jaldetia Root.", import.Message);
             Assert.False(import.ReadyToWork);
 
+            // An old root without its HTML templates is taken, but its settings can't be read.
+            string noTemplates = OldInstall.Create();
+            File.Delete(Path.Combine(noTemplates, "app/admin/virtual/templates/admin.htm"));
+            import.SelectRoot(noTemplates);
+            import.Import();
+            Assert.Equal("Could not perform import: Cound not complete import process: Could not open xml at location: ", import.Message);
+            Assert.False(import.ProcessRunning);
+
             import.SelectRoot(old);
             Assert.True(import.ReadyToWork);
             import.Import();
@@ -316,10 +331,12 @@ namespace Jaldetia.Configurator.Tests
             options.CreateTables = true;
 
             view.Raise("InstallProduct");
-            view.WaitFor(() => view.Progress.Contains("Updating files..."));
-            Thread.Sleep(2000);
+            view.WaitFor(() => view.Progress.Any(p => p != null && p.StartsWith("Background step failed")));
 
-            Assert.Equal("Updating files...", view.Progress.Last());
+            // What the install's thread threw (the ACL copy, which Mono lacks) ends the step.
+            Assert.Equal("Updating files...", view.Progress[view.Progress.Count - 2]);
+            Assert.Equal("Background step failed: Operation is not supported on this platform.", view.Progress.Last());
+            Assert.False(view.ProcessRunning);
             Assert.Empty(view.Errors);
             foreach (string dir in new[] { "app", "code_templates", "db", "filecases", "pc_inventory", "files", "fileassets", "Scheduler", "fileemails", "temp" })
             {
@@ -344,7 +361,9 @@ namespace Jaldetia.Configurator.Tests
             view.Raise("FormShown");
             Assert.True(view.CanRestartScheduler);
             view.Raise("RestartScheduler");
-            Assert.Equal("Ready", view.Message);
+            // Mono has no service manager, so the stop fails, and that is shown.
+            Assert.StartsWith("Error stopping Service: ", view.Message);
+            Assert.Equal(view.Message, view.Errors.Single());
         }
 
         [Fact]
