@@ -134,11 +134,9 @@ namespace Jaldetia.Configurator.Utils {
                 MemoryStream inflated = new MemoryStream();
                 sr.CopyTo(inflated);
                 byte[] data = inflated.ToArray();
-                int totalCount = data.Length;
 
                 file.Close();
 
-                Array.Resize(ref data, totalCount);
                 returnText = System.Text.Encoding.UTF8.GetString(data);
             }
             catch (Exception e) {
