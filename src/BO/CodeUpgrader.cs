@@ -134,7 +134,7 @@ namespace Jaldetia.Configurator.BO
                 xDirectory xDir = new xDirectory();
                 xDir.FileProgress += new xDirectory.FileProgressDelegate(OnFileProgress);
                 // The live dir is rebuilt from the staged temp copy, not from the backup.
-                xDir.InstanceCopy(new System.IO.DirectoryInfo(_tempAppDir), new System.IO.DirectoryInfo(_liveAppDir), null, null, true, 1000);
+                xDir.InstanceCopy(new DirectoryInfo(_tempAppDir), new DirectoryInfo(_liveAppDir), null, null, true, 1000);
                 xDir.FileProgress -= new xDirectory.FileProgressDelegate(OnFileProgress);
 
                 // also make sure to copy acl's from backup dir
@@ -149,7 +149,7 @@ namespace Jaldetia.Configurator.BO
                 Directory.SetAccessControl(_liveAppDir, targetSecurity);
 
             }
-            catch (System.Exception ex)
+            catch (Exception ex)
             {
                 _upgradeStatus = UpgradeStatus.ErrorImplementingCode;
 
@@ -179,7 +179,7 @@ namespace Jaldetia.Configurator.BO
                 {
                     xDirectory.Copy(new DirectoryInfo(source), new DirectoryInfo(targ), true);
                 }
-                catch (System.Exception ex)
+                catch (Exception ex)
                 {
                     _upgradeStatus = UpgradeStatus.ErrorImplementingCode;
 
@@ -202,7 +202,7 @@ namespace Jaldetia.Configurator.BO
                     Log.InfoFormat("Deleting packet xml file: {0}", ugInfoPath);
                     File.Delete(ugInfoPath);
                 }
-                catch (System.Exception ex)
+                catch (Exception ex)
                 {
                     message = string.Format("Error deleting xml file: {0}", ex.Message);
                     Log.Error(message);
@@ -273,8 +273,8 @@ namespace Jaldetia.Configurator.BO
             this.ShowCurrentStatus(this, se);
 
             // Copy all live files to the temp app dir
-            System.IO.DirectoryInfo backupDir = new DirectoryInfo(_liveAppDir);
-            System.IO.DirectoryInfo tmpDir = new DirectoryInfo(_tempAppDir);
+            DirectoryInfo backupDir = new DirectoryInfo(_liveAppDir);
+            DirectoryInfo tmpDir = new DirectoryInfo(_tempAppDir);
             xDirectory xDir = new xDirectory();
             xDir.FileProgress += new xDirectory.FileProgressDelegate(OnFileProgress);
             xDir.InstanceCopy(backupDir, tmpDir, null, null, true, 1000);

@@ -41,7 +41,7 @@ namespace Jaldetia.Configurator.BO
                 Microsoft.Web.Administration.Configuration myConfiguration = serverManager.GetApplicationHostConfiguration();
                 ConfigurationSection aspSection = myConfiguration.GetSection("system.webServer/asp", WebSiteName);
                 // Parent paths are turned on because the ASP pages include files with "..\" paths.
-                aspSection["enableParentPaths"] = (object)true;
+                aspSection["enableParentPaths"] = true;
                 serverManager.CommitChanges();
             }
 
@@ -74,7 +74,7 @@ namespace Jaldetia.Configurator.BO
                 // Parent paths are set on the parent site, not on the new application, so they
                 // apply to the whole site.
                 ConfigurationSection aspSection = config.GetSection("system.webServer/asp", ParentSite);
-                aspSection["enableParentPaths"] = (object)true;
+                aspSection["enableParentPaths"] = true;
                 serverManager.CommitChanges();
             }
             return 1;
@@ -93,11 +93,11 @@ namespace Jaldetia.Configurator.BO
                 foreach (Site website in serverManager.Sites)
                 {
                     DataRow drServer = servers.NewRow();
-                    drServer["Name"] = (object)website.Name;
+                    drServer["Name"] = website.Name;
                     // Assumes every site has at least one application and one virtual directory. A
                     // site without them throws.
-                    drServer["IIsPath"] = (object)website.Applications[0].Path;
-                    drServer["Physical Path"] = (object)website.Applications[0].VirtualDirectories[0].PhysicalPath;
+                    drServer["IIsPath"] = website.Applications[0].Path;
+                    drServer["Physical Path"] = website.Applications[0].VirtualDirectories[0].PhysicalPath;
                     servers.Rows.Add(drServer);
                 }
 
@@ -124,11 +124,11 @@ namespace Jaldetia.Configurator.BO
 
                 ConfigurationElement addElement = appPoolsCollection.CreateElement("add");
                 addElement["name"] = JALDETIA_APP_POOL_NAME;
-                addElement["autoStart"] = (object)true; 
+                addElement["autoStart"] = true; 
                 // Classic mode with 32-bit enabled on 64-bit Windows, which the ASP side of the
                 // product runs under.
-                addElement["managedPipelineMode"] = (object)"Classic";
-                addElement["enable32BitAppOnWin64"] = (object)true;
+                addElement["managedPipelineMode"] = "Classic";
+                addElement["enable32BitAppOnWin64"] = true;
 
                 appPoolsCollection.Add(addElement);
                 serverManager.CommitChanges();

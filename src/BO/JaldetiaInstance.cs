@@ -48,8 +48,8 @@ namespace Jaldetia.Configurator.BO{
 		private ValStatus _valStatus;
 		private DbUtils _dbu;
 		private String _jaldetiaRoot;
-		private Jaldetia.Configurator.DB.Connectron _conn;
-		private Jaldetia.Configurator.DB.Connectron _connSA;
+		private Connectron _conn;
+		private Connectron _connSA;
 		private String _licenseKey;
 		private String _errMessage;
 		private String _hashValue;
@@ -181,7 +181,7 @@ namespace Jaldetia.Configurator.BO{
             }
             set { _isDirty = value; }
         }
-		public Jaldetia.Configurator.DB.Connectron Connection
+		public Connectron Connection
         {
             // Read lazily from app\Web.config under the root and cached; while it stays null this
             // sets InvalidConnectionString and retries on each read.
@@ -197,7 +197,7 @@ namespace Jaldetia.Configurator.BO{
 				}
 
 				SettingsToDB stdb = new SettingsToDB(_jaldetiaRoot);
-				Jaldetia.Configurator.DB.Connectron conn = stdb.GetConnectionStringFromWebConfig(System.IO.Path.Combine(_jaldetiaRoot, @"app\Web.config"));
+				Connectron conn = stdb.GetConnectionStringFromWebConfig(System.IO.Path.Combine(_jaldetiaRoot, @"app\Web.config"));
 				if (conn == null)
 				{
 					_valStatus = ValStatus.InvalidConnectionString;
@@ -240,7 +240,7 @@ namespace Jaldetia.Configurator.BO{
                 }
             }
         }
-		public Jaldetia.Configurator.DB.Connectron SAConnection
+		public Connectron SAConnection
         { 
 			get { return _connSA; }
 			set

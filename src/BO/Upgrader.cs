@@ -724,7 +724,7 @@ namespace Jaldetia.Configurator.BO
             string sourcePCInventoryPath = Path.Combine(_installJaldetiaRoot, "pc_inventory");
             string destPCInventoryPath = Path.Combine(_instance.JaldetiaRoot, "pc_inventory");
 
-            System.Collections.Generic.Dictionary<string, string> sourceDestDirs = new Dictionary<string, string>();
+            Dictionary<string, string> sourceDestDirs = new Dictionary<string, string>();
             // The key and value read in opposite directions in these two entries. CopyDirs decides
             // which side is source and which is target, so keep each pair exactly as it is when
             // editing.
@@ -773,7 +773,7 @@ namespace Jaldetia.Configurator.BO
 
             ShowCurrentStatus(this, se);
 
-            string zipFileArchiveName = String.Format("{0}-{1}", System.IO.Path.GetFileName(_upgrade.DownloadFileFullPath), _uniqueExtenstion);
+            string zipFileArchiveName = String.Format("{0}-{1}", Path.GetFileName(_upgrade.DownloadFileFullPath), _uniqueExtenstion);
             
             // A missing package isn't an error. This lets cleanup run after the file has already
             // been archived or never arrived.
@@ -901,7 +901,7 @@ namespace Jaldetia.Configurator.BO
             this._tempUnzipDir = Path.Combine(Path.GetTempPath(), "JaldetiaUnzipDir");
             // Ticks at the time paths are set. This value tags the backup folders and the archived
             // package name of this one run, so calling this method again changes them.
-            this._uniqueExtenstion = System.DateTime.Now.Ticks.ToString();
+            this._uniqueExtenstion = DateTime.Now.Ticks.ToString();
 
             this._appDirBackup = Path.Combine(_instance.JaldetiaRoot, "app.backup" + this._uniqueExtenstion);
             this._serviceDirBackup = Path.Combine(_instance.JaldetiaRoot, "Scheduler.backup" + this._uniqueExtenstion);

@@ -221,8 +221,7 @@ namespace Jaldetia.Configurator.DB {
                                 curVal = rdr.GetBoolean(ord).ToString();
                             }
                             else {
-                                int temp = Convert.ToInt32(rdr.GetInt32(ord));
-                                curVal = temp.ToString();
+                                curVal = rdr.GetInt32(ord).ToString();
                             }
                         }
 
