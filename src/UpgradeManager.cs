@@ -53,8 +53,7 @@ namespace Jaldetia.Configurator {
             // Any type code that is not recognised still gets a BaseReleaseHandler, so this call
             // never returns null.
             BaseReleaseHandler releaseHandler = ReleaseHandlerFactory.GetReleaseHandler(relRow.ReleaseTypeCode, co);
-            int success = releaseHandler.ApplyRelease (out message, relRow, destDirectory);
-            return success;
+            return releaseHandler.ApplyRelease (out message, relRow, destDirectory);
         }
 
   

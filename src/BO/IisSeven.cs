@@ -101,8 +101,7 @@ namespace Jaldetia.Configurator.BO
                     servers.Rows.Add(drServer);
                 }
 
-                DataView dvServers = new DataView(servers);
-                return dvServers;
+                return new DataView(servers);
             }
         }
 

@@ -100,8 +100,7 @@ namespace Jaldetia.Configurator.BO{
                 {
                     _dbu = new DbUtils(_conn);
                 }
-                decimal dbCodeVer = _dbu.GetCodeVersion(out message, _jaldetiaRoot);
-                return dbCodeVer;
+                return _dbu.GetCodeVersion(out message, _jaldetiaRoot);
             }
         }
         public decimal ReportsVersion
@@ -158,8 +157,7 @@ namespace Jaldetia.Configurator.BO{
               { 
                   _dbu = new DbUtils(_conn);
               }
-              decimal dbVersion = _dbu.GetDBVersion(out message);
-              return dbVersion;
+              return _dbu.GetDBVersion(out message);
             }
         }
 		/// <summary>
@@ -415,8 +413,7 @@ namespace Jaldetia.Configurator.BO{
 		{
 			message = String.Empty;
 			string dllPath = System.IO.Path.Combine(_jaldetiaRoot, @"app\com\kb.dll");
-			int result = WebServer.RegisterDLL(out message, dllPath);
-			return result;
+			return WebServer.RegisterDLL(out message, dllPath);
 		}
 		public int RefreshAfterUpdate(out String message)
 		{
@@ -424,8 +421,7 @@ namespace Jaldetia.Configurator.BO{
 			message = String.Empty;
 			this._isDirty = true;
 			this._isConnStringDirty = true;
-			int result = this.Save(out message);
-			return result;
+			return this.Save(out message);
 		}
 
         /// <summary>

@@ -1059,9 +1059,7 @@ namespace Jaldetia.Configurator.DB {
                 return -1;
             }
 
-            int ret = ExecuteSqlScript(out message, script, useTran);
-
-            return ret;
+            return ExecuteSqlScript(out message, script, useTran);
         }
 
         /// <summary>

@@ -35,8 +35,7 @@ namespace Jaldetia.Configurator.Release
         {
             message = string.Empty;
 
-            int result = this.ReplaceJaldetiaReports(out message, row, destDirectory);
-            return result;
+            return this.ReplaceJaldetiaReports(out message, row, destDirectory);
         }
 
         private int ReplaceJaldetiaReports(out string message, TdsRelease.ReleaseRow row, string destDirectory)
@@ -109,8 +108,7 @@ namespace Jaldetia.Configurator.Release
             // nothing here catches it.
             _tds.ReadXml(sr);
 
-            int result = SecurityUtil.ValidateRelease(out message, _tds);
-            return result;
+            return SecurityUtil.ValidateRelease(out message, _tds);
 
 
         }

@@ -13,8 +13,7 @@ namespace Jaldetia.Configurator.Utils
 			// "Jaldetia.Configurator.x.xml". This assumes that name equals the default namespace. A
 			// missing resource returns null.
 			string pathTofile = String.Format("{0}.{1}", thisexe.GetName().Name, fileName);
-			Stream file = thisexe.GetManifestResourceStream(pathTofile); 
-			return file;
+			return thisexe.GetManifestResourceStream(pathTofile);
 		}
     }
 }

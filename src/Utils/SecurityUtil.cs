@@ -127,8 +127,7 @@ namespace Jaldetia.Configurator.Utils
             // Create a new SHA1CryptoServiceProvider object.
             HashAlgorithm hasher = new SHA1CryptoServiceProvider();
             //dump sql string to memory stream for hash...
-            byte[] scriptBuffer = hasher.ComputeHash(ASCII.GetBytes(fileContents));
-            return scriptBuffer;
+            return hasher.ComputeHash(ASCII.GetBytes(fileContents));
         }
     }
 }

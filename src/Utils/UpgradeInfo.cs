@@ -191,8 +191,7 @@ public class UpgradeInfo {
       if (!HasRule(dirName)) {
         return null;
       }
-      ICollection<RuleBase> ruleList = _allRules[dirName];
-      return ruleList;
+      return _allRules[dirName];
     }
 
     #region XML Processing methods
