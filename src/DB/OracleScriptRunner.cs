@@ -21,19 +21,19 @@ namespace Jaldetia.Configurator.DB
             message = string.Empty;
             int result = -1;
 
-            //get "--" outoffs
+            // "--" comment lines
             string spCommentPattern = @"^\s*--.*\n";
             Regex spCommentRegex = new Regex(spCommentPattern, RegexOptions.Multiline);
 
-            string spLiquidator = ";";
-            RegexOptions ssLiquOptions = RegexOptions.IgnoreCase | RegexOptions.Multiline;
-            Regex spSplitterRegex = new Regex(spLiquidator, ssLiquOptions);
+            string statementSeparator = ";";
+            RegexOptions separatorOptions = RegexOptions.IgnoreCase | RegexOptions.Multiline;
+            Regex spSplitterRegex = new Regex(statementSeparator, separatorOptions);
 
             // CR_LFS
-            Regex lfCommentRegex = new Regex(@"\r\n");
+            Regex lineBreakRegex = new Regex(@"\r\n");
             // The script is split on every ";", including any that appear inside string literals
             // or PL/SQL blocks.
-            string[] stateEllements = spSplitterRegex.Split(sql);
+            string[] statements = spSplitterRegex.Split(sql);
             if (conn.State != ConnectionState.Open)
             {
                 conn.Open();
@@ -47,13 +47,13 @@ namespace Jaldetia.Configurator.DB
                     cmd.Connection = conn;
                     cmd.Transaction = tran;
                     string cleanScript = string.Empty;
-                    foreach (string anSPline in stateEllements)
+                    foreach (string statement in statements)
                     {
                         // Every "--" comment line of the piece goes, before its lines are joined.
-                        cleanScript = spCommentRegex.Replace(anSPline, " ");
+                        cleanScript = spCommentRegex.Replace(statement, " ");
                         // Line breaks are replaced by spaces so each statement goes to the
                         // database as a single line.
-                        cleanScript = lfCommentRegex.Replace(cleanScript, " ");
+                        cleanScript = lineBreakRegex.Replace(cleanScript, " ");
                         if (cleanScript.Trim().Length > 0)
                         {
                             cmd.CommandText = cleanScript;
