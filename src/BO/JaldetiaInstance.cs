@@ -100,7 +100,8 @@ namespace Jaldetia.Configurator.BO{
                 {
                     _dbu = new DbUtils(_conn);
                 }
-                return _dbu.GetCodeVersion(out message, _jaldetiaRoot);
+                decimal dbCodeVer = _dbu.GetCodeVersion(out message, _jaldetiaRoot);
+                return dbCodeVer;
             }
         }
         public decimal ReportsVersion

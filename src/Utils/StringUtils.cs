@@ -24,7 +24,9 @@ namespace Jaldetia.Configurator.Utils {
             // Digits past the hundredths are dropped, not rounded.
             decimal tiny = decimal.Floor((rest - minor) * 100);
 
-            return string.Format("{0}.{1}.{2}", fs, minor.ToString("00"), tiny.ToString("00"));
+            string ret = string.Format("{0}.{1}.{2}", fs, minor.ToString("00"), tiny.ToString("00"));
+
+            return ret;
         }
     }
 }
