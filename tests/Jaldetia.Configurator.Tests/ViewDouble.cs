@@ -143,7 +143,7 @@ namespace Jaldetia.Configurator.Tests
         public void WaitFor(Func<bool> condition)
         {
             Stopwatch watch = Stopwatch.StartNew();
-            while (!condition())
+            while (!Holds(condition))
             {
                 if (watch.Elapsed > TimeSpan.FromSeconds(60))
                 {
@@ -151,6 +151,17 @@ namespace Jaldetia.Configurator.Tests
                         + "; progress: " + string.Join(" | ", Progress.ToArray()));
                 }
                 Thread.Sleep(50);
+            }
+        }
+
+        /// <summary>
+        /// Evaluates the condition under the locks that the background step's adds take.
+        /// </summary>
+        private bool Holds(Func<bool> condition)
+        {
+            lock (Messages) lock (Errors) lock (Progress)
+            {
+                return condition();
             }
         }
 
